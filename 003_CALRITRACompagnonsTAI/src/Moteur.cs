@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Net.Mail;
 using System.ComponentModel;
 using System.Linq;
-using Xceed.FileSystem;
 using Xceed.Ftp;
 using System.Security.Principal;
 

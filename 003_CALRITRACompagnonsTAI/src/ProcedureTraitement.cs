@@ -698,7 +698,7 @@ namespace CALRITRA.Compagnons.TAI
 												// the whole document fails; other settings carry on
 												// with the next action.
 												case ErrorResult.None: //AGU// Pas de question sur l'erreur
-													if (action.HandlingError == ProceduresTraitement.ActionHandlingError.Undo)
+													if (action.HandlingError == ProceduresTraitement.HandlingActionError.Stop)
 														throw;
 													break;
 

@@ -1,4 +1,3 @@
-using CALRITRA.Compagnons.TAI.ProceduresTraitement.Imprimantes;
 using CALRITRA.Compagnons.TAI.TravauxImpression;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;

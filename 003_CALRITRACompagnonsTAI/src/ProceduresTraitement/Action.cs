@@ -218,7 +218,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
         }
 
 
-        protected IEnumerable<string> GetFilesPaths(string patterns)
+        protected string[] GetFilesPaths(string patterns)
         {
             var filePaths = new List<string>();
             if (!string.IsNullOrEmpty(patterns))
@@ -240,7 +240,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                     }
                 }
             }
-            return filePaths;
+            return filePaths.ToArray();
         }
 
         protected IList<string> SplitOnLineBreak(string lines)

@@ -6,15 +6,12 @@ using System.Data;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Schema;
-using CALRITRA.Compagnons.TAI.DesignTemps;
 
 
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
-using CALRITRA.Compagnons.TAI.Procedures;
 using CALRITRA.Compagnons.TAI.TravauxImpression;
-using CALRITRA.Compagnons.TAI.TraitementDocuments;
-using CALRITRA.Compagnons.TAI.ProcedureTraitement;
+using static CALRITRA.Compagnons.TAI.ProcedureTraitement;
 
 namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using CALRITRA.Compagnons.TAI.DesignTemps;
-using CALRITRA.Compagnons.TAI.Procedures;
-using CALRITRA.Compagnons.TAI.ProcedureTraitement;
 using CALRITRA.Compagnons.TAI.TravauxImpression;
 
 namespace CALRITRA.Compagnons.TAI.ProceduresTraitement

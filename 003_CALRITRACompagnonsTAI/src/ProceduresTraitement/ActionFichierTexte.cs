@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Data;
-using CALRITRA.Compagnons.TAI.Saisies;
 using CALRITRA.Compagnons.TAI.TravauxImpression;
 
 namespace CALRITRA.Compagnons.TAI.ProceduresTraitement

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Data;
 using System.Security.Cryptography.X509Certificates;
-using CALRITRA.Compagnons.TAI.Saisies;
 using CALRITRA.Compagnons.TAI.TravauxImpression;
 
 namespace CALRITRA.Compagnons.TAI.ProceduresTraitement

@@ -690,26 +690,26 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
             }
             if (stamp.Texte != "")
             {
-                if (stamp.TexteStyle == TamponStyleTexte.Romain)
+                if (stamp.TexteStyle == TamponStyleTexte.Normal)
                 {
                     Font font = null;
                     Brush brush = null;
                     try
                     {
                         FontStyle style = FontStyle.Regular;
-                        if ((stamp.TexteStylePolice & TamponPolice.Barre) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.Barre) > 0)
                         {
                             style |= FontStyle.Strikeout;
                         }
-                        if ((stamp.TexteStylePolice & TamponPolice.Gras) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.Gras) > 0)
                         {
                             style |= FontStyle.Bold;
                         }
-                        if ((stamp.TexteStylePolice & TamponPolice.Italique) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.Italique) > 0)
                         {
                             style |= FontStyle.Italic;
                         }
-                        if ((stamp.TexteStylePolice & TamponPolice.Souligner) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.SousLigne) > 0)
                         {
                             style |= FontStyle.Underline;
                         }
@@ -755,19 +755,19 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                         // The style is built as FontStyle bit values for AddString: 1 bold, 2
                         // italic, 4 underline and 8 strikeout.
                         int style = 0;
-                        if ((stamp.TexteStylePolice & TamponPolice.Barre) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.Barre) > 0)
                         {
                             style += 8;
                         }
-                        if ((stamp.TexteStylePolice & TamponPolice.Gras) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.Gras) > 0)
                         {
                             style += 1;
                         }
-                        if ((stamp.TexteStylePolice & TamponPolice.Italique) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.Italique) > 0)
                         {
                             style += 2;
                         }
-                        if ((stamp.TexteStylePolice & TamponPolice.Souligner) > 0)
+                        if ((stamp.TexteStylePolice & TamponStylePolice.SousLigne) > 0)
                         {
                             style += 4;
                         }

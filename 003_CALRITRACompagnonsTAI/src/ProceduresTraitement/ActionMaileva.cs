@@ -1626,7 +1626,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                 connection.Open();
                 command = connection.CreateCommand();
 
-                if (dataBase.Fournisseur == SourceDonneesFournisseur.SQL || (dataBase.Fournisseur == SourceDonneesFournisseur.OLEDB && connection.ConnectionString.Contains("SQLOLEDB")))
+                if (dataBase.Fournisseur == SourceDonneesFournisseur.SQLServer || (dataBase.Fournisseur == SourceDonneesFournisseur.OLEDB && connection.ConnectionString.Contains("SQLOLEDB")))
                 {
                     command.CommandText = "SET ANSI_NULLS ON\n"
                                         + "SET QUOTED_IDENTIFIER ON\n"
@@ -2130,7 +2130,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 
         private string GetFormatedDateForDataBase(SourceDonnees dataBase, DbConnection connection, DateTime date)
         {
-            if (dataBase.Fournisseur == SourceDonneesFournisseur.SQL || (dataBase.Fournisseur == SourceDonneesFournisseur.OLEDB && connection.ConnectionString.Contains("SQLOLEDB")))
+            if (dataBase.Fournisseur == SourceDonneesFournisseur.SQLServer || (dataBase.Fournisseur == SourceDonneesFournisseur.OLEDB && connection.ConnectionString.Contains("SQLOLEDB")))
             {
                 return "'" + date.ToString("yyyy-MM-ddTHH:mm:ss") + "'";
             }

@@ -26,6 +26,37 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
             ptOpen = 0,
             ptOwner = 1
         }
+        private enum TInfos
+        {
+            infoAuthor = 0,
+            infoKeywords = 2,
+            infoCreator = 3,
+            infoSubject = 4,
+            infoTitle = 5
+        }
+        private enum TViewerPrefId
+        {
+            vpHideToolBar = 1,
+            vpHideMenuBar = 2,
+            vpHideWindowUI = 4,
+            vpDisplayDocTitle = 32
+        }
+        private enum TPageCoords
+        {
+            pcCartesian = 0,
+            pcOldStyle = 1
+        }
+        private enum TColorSpace
+        {
+            csDeviceRGB = 0,
+            csBGRInv = 3
+        }
+        private enum TTextDrawMode
+        {
+            tmNormal = 0,
+            tmStroke = 1,
+            tmFillStroke = 2
+        }
         private enum TImportFlags : uint
         {
             ifImportAll = 0x0FFFFFFE,
@@ -795,7 +826,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 
             // Only EMF jobs are supported, and the format is read from the first page, so an empty
             // list fails with an index exception before this check.
-            if (document[0].TravailImpression.Format != TAI.TravauxImpression.FormatImpression.EMF)
+            if (document[0].TravailImpression.Format != TAI.FormatTravailImpression.EMF)
                 throw new ActionPDFException("Le format de données <" + document[0].TravailImpression.Format.ToString() + "> n'est pas pris en charge par l'action.");
 
             fichier = EMFVersPDF(document);
@@ -1115,7 +1146,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                 // In overwrite mode the old file is removed first. The FileInfo keeps its cached
                 // Exists value, so later tests still see the file as existing, but they only act
                 // in append or prepend mode.
-                if ((fi.Exists) && (modeEnregistrement == PDFModeEnregistrement.Ecraser))
+                if ((fi.Exists) && (modeEnregistrement == PDFModeEnregistrement.Remplacer))
                     fi.Delete();
                 // The target folder is created when it is missing, so that the final write can
                 // succeed.

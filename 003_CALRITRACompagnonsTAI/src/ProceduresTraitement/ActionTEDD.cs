@@ -420,7 +420,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
             }
 
             var webApiClient = new Client { BaseUrl = baseUrl };
-            if (WebServiceAuthType == AuthType.Login)
+            if (WebServiceAuthType == AuthType.Account)
             {
                 // With login authentication the tenancy comes from the host name and may be null,
                 // as described in GetTenancyName. Any AuthType other than Login uses the token.

@@ -555,7 +555,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
         /// <param name="conditions">Liste des conditions à évaluer.</param>
         /// <param name="avecValeurCalculee">VRAI si l'évaluation doit se faire en utilisant les valeurs calculées (sinon, les valeurs des variables).</param>
         /// <returns>VRAI si les conditions sont vérifiées.</returns>
-        public static bool EvaluerConditions(List<Condition> conditions, bool avecValeurCalculee)
+        public static bool EvaluerConditions(List<Condition> conditions, bool avecValeurCalculee = false)
         {
             foreach (Condition condition in conditions)
             {

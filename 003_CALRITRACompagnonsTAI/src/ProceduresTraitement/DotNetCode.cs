@@ -1,8 +1,5 @@
 using CALRITRA.Compagnons.TAI.Localization;
 using CALRITRA.Compagnons.TAI.MailevaPJS;
-using CALRITRA.Compagnons.TAI.Models;
-using CALRITRA.Compagnons.TAI.Models.Enums;
-using CALRITRA.Compagnons.TAI.Protocols.FTP;
 using CALRITRA.Utilities;
 using Microsoft.CSharp;
 using System;

@@ -199,10 +199,10 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 
             // Offset that centres the metafile on the paper: with a portrait width of 2100 and a
             // physical width of 20000, x = (21000 - 20000) / 2 = 500.
-            int x = ((page.TravailImpression.Parametres.Orientation == Orientation.portrait
+            int x = ((page.TravailImpression.Parametres.Orientation == OrientationImpression.Portrait
                          ? page.TravailImpression.Parametres.Largeur
                          : page.TravailImpression.Parametres.Hauteur) * 10 - Convert.ToInt32(emf.PhysicalDimension.Width)) / 2;
-            int y = ((page.TravailImpression.Parametres.Orientation == Orientation.portrait
+            int y = ((page.TravailImpression.Parametres.Orientation == OrientationImpression.Portrait
                          ? page.TravailImpression.Parametres.Hauteur
                          : page.TravailImpression.Parametres.Largeur) * 10 - Convert.ToInt32(emf.PhysicalDimension.Height)) / 2;
 

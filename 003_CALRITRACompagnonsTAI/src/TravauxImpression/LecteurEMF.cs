@@ -618,11 +618,11 @@ namespace CALRITRA.Compagnons.TAI.TravauxImpression
                 metaFile = new Metafile(ms);
                 this.exScale = metaFile.PhysicalDimension.Width / metaFile.Size.Width;
                 this.eyScale = metaFile.PhysicalDimension.Height / metaFile.Size.Height;
-                this.marginX = ((int)this.travailImpression.Parametres.Orientation == (int)OrientationEnum.Portrait ?
+                this.marginX = ((int)this.travailImpression.Parametres.Orientation == (int)OrientationImpression.Portrait ?
                                  this.travailImpression.Parametres.Largeur : this.travailImpression.Parametres.Hauteur
                                  ) * 10 - Convert.ToInt32(metaFile.PhysicalDimension.Width);
                 this.marginX /= 2;
-                this.marginY = ((int)this.travailImpression.Parametres.Orientation == (int)OrientationEnum.Portrait ?
+                this.marginY = ((int)this.travailImpression.Parametres.Orientation == (int)OrientationImpression.Portrait ?
                                  this.travailImpression.Parametres.Hauteur : this.travailImpression.Parametres.Largeur
                                  ) * 10 - Convert.ToInt32(metaFile.PhysicalDimension.Height);
                 this.marginY /= 2;

@@ -1,4 +1,3 @@
-using CALRITRA.Compagnons.TAI.CodesBarres;
 
 namespace CALRITRA.Compagnons.TAI.TravauxImpression
 {
@@ -80,6 +79,13 @@ namespace CALRITRA.Compagnons.TAI.TravauxImpression
             // the public setters bypass this clamp.
             this.Width = width < 0 ? 0 : width;
             this.Height = height < 0 ? 0 : height;
+        }
+
+        /// <summary>
+        /// PrintedText constructor for a text whose bounding rectangle is unknown (its size is 0).
+        /// </summary>
+        public PrintedText(int x, int y, string texte) : this(x, y, texte, 0, 0)
+        {
         }
 
         /// <summary>

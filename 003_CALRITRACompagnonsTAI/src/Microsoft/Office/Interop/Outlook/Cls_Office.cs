@@ -451,4 +451,129 @@ namespace Microsoft.Office.Interop.Outlook
             [In, Optional, MarshalAs(UnmanagedType.Struct)] 
             object DisplayName);    
     }
+
+    /// <summary>
+    /// Specifies the type of a recipient of a mail item.
+    /// </summary>
+    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlMailRecipientType")]
+    public enum OlMailRecipientType
+    {
+        olOriginator = 0,
+
+        olTo = 1,
+
+        olCC = 2,
+
+        olBCC = 3
+    }
+
+    /// <summary>
+    /// Represents the entire Microsoft Outlook application.
+    /// </summary>
+    [Guid("00063001-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [ComImport()]
+    public interface _Application
+    {
+        /// <summary>
+        /// Creates and returns a new Microsoft Outlook item.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(266)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object CreateItem([In] OlItemType ItemType);
+
+        /// <summary>
+        /// Returns a NameSpace object of the specified type ("MAPI").
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(272)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        NameSpace GetNamespace([In, MarshalAs(UnmanagedType.BStr)] string Type);
+
+        /// <summary>
+        /// Returns the NameSpace object for the current session.
+        /// </summary>
+        [DispId(61451)]
+        NameSpace Session
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(61451)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+    }
+
+    /// <summary>
+    /// The Outlook application, created from its class identifier.
+    /// </summary>
+    [Guid("00063001-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [ComImport()]
+    [CoClass(typeof(object))]
+    public interface Application : _Application
+    {
+    }
+
+    /// <summary>
+    /// Represents an abstract root object for the MAPI data source.
+    /// </summary>
+    [Guid("00063002-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [ComImport()]
+    public interface NameSpace : _NameSpace
+    {
+    }
+
+    /// <summary>
+    /// Represents a mail message in an Outlook folder.
+    /// </summary>
+    [Guid("00063034-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [ComImport()]
+    public interface MailItem : _MailItem
+    {
+    }
+
+    /// <summary>
+    /// Represents an e-mail account of the current profile.
+    /// </summary>
+    [Guid("00063507-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [ComImport()]
+    public interface Account
+    {
+        /// <summary>
+        /// Returns the Simple Mail Transfer Protocol address of the account.
+        /// </summary>
+        [DispId(64225)]
+        string SmtpAddress
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(64225)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+    }
+
+    /// <summary>
+    /// Collection of the accounts of the current profile.
+    /// </summary>
+    [DefaultMember("Item")]
+    [TypeIdentifier()]
+    [Guid("000630C4-0000-0000-C000-000000000046")]
+    [ComImport()]
+    public interface Accounts : IEnumerable
+    {
+    }
+
+    /// <summary>
+    /// Represents a document or link to a document contained in an Outlook item.
+    /// </summary>
+    [Guid("00063007-0000-0000-C000-000000000046")]
+    [TypeIdentifier()]
+    [ComImport()]
+    public interface Attachment
+    {
+    }
 }
