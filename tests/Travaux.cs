@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
+// The engine keeps its configuration in static fields (Moteur), so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CALRITRA.Compagnons.TAI.Tests
 {
     /// <summary>

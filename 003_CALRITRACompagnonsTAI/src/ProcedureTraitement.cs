@@ -1044,7 +1044,7 @@ namespace CALRITRA.Compagnons.TAI
 				definition.ReadXml(nomFichier);
 				// The name comes from the file name with its last extension removed; for
 				// "C:\p\Factures.v2.xml" this gives "Factures.v2".
-				nom = nomFichier.Substring(nomFichier.LastIndexOf(@"\") + 1);
+				nom = nomFichier.Substring(nomFichier.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1);
 				if (nom.Contains("."))
 					nom = nom.Remove(nom.LastIndexOf("."));
 				ChargerDefinition(definition);
