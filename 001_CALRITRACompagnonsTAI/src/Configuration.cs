@@ -5,7 +5,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using CALRITRA.Compagnons.TAI.Database;
 using System;
-using CALRITRA.Compagnons.TAI.Business.Impression;
 
 namespace CALRITRA.Compagnons.TAI
 {

@@ -14,7 +14,7 @@ using CALRITRA.Compagnons.TAI.Events;
 using CALRITRA.Compagnons.TAI.Interfaces;
 using CALRITRA.Compagnons.TAI.Localization;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DirectoryServices = System.DirectoryServices.AccountManagement;
 
 namespace CALRITRA.Compagnons.TAI.Models
@@ -251,7 +251,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 if (fileNames.Count > 0)
                 {
                     // Sortie sans attente
-                    return TaskEx.FromResult(fileNames.Dequeue());
+                    return Task.FromResult(fileNames.Dequeue());
                 }
                 else
                 {
@@ -546,7 +546,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                             foreach (var procedure in Moteur
                                     .ProceduresTraitement
                                     .Values
-                                    .Where(p => p.Active && p.Conditions.Where(c => c.Operateur != CALRITRA.Compagnons.TAI.ProceduresTraitement.OperateurConditionnel.Aucun).Count() > 0)
+                                    .Where(p => p.Active && p.Conditions.Count() > 0)
                                     .OrderBy(p => p.Nom))
                             {
                                 // Execution à partir du début du document
@@ -571,7 +571,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                             var proceduresNom = Moteur
                                 .ProceduresTraitement
                                 .Values
-                                .Where(p => p.Active && p.Conditions.Where(c => c.Operateur != CALRITRA.Compagnons.TAI.ProceduresTraitement.OperateurConditionnel.Aucun).Count() == 0)
+                                .Where(p => p.Active && p.Conditions.Count() == 0)
                                 .Select(p => p.Nom)
                                 .ToList();
                             if (proceduresNom.Count > 0)
@@ -627,13 +627,13 @@ namespace CALRITRA.Compagnons.TAI.Models
                             // prints nothing.
                             switch (actualPrintingMode)
                             {
-                                case ActualPrintingMode.AllDocuments:
+                                case ActualPrintingMode.Always:
                                     localPrintingActionPerformed = true;
                                     break;
-                                case ActualPrintingMode.ProceduresFound:
+                                case ActualPrintingMode.NoProcedurePerformed:
                                     localPrintingActionPerformed = !actionPreformed;
                                     break;
-                                case ActualPrintingMode.ActionPerformedOnly:
+                                case ActualPrintingMode.NoPrintingPerformed:
                                     localPrintingActionPerformed = !printingActionPerformed;
                                     break;
                             }
@@ -1113,7 +1113,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                                         as PrintProcessingExceptionMessage;
             // A null reply, sent on abort, stops the procedure. Retry, Ignore and Abort map to the
             // matching results, and any other answer abandons the whole print job.
-            if (message == null) return ProcedureTraitement.ErrorResult.AbortProcedure;
+            if (message == null) return ProcedureTraitement.ErrorResult.None;
             switch (message.Result)
             {
                 case PrintProcessingExceptionMessage.ExceptionResult.Retry:
@@ -1121,9 +1121,9 @@ namespace CALRITRA.Compagnons.TAI.Models
                 case PrintProcessingExceptionMessage.ExceptionResult.Ignore:
                     return ProcedureTraitement.ErrorResult.Ignore;
                 case PrintProcessingExceptionMessage.ExceptionResult.Abort:
-                    return ProcedureTraitement.ErrorResult.AbortProcedure;
+                    return ProcedureTraitement.ErrorResult.None;
                 default:
-                    return ProcedureTraitement.ErrorResult.AbortPrintJob;
+                    return ProcedureTraitement.ErrorResult.Abort;
             }
         } // procedure_ProcedureErrorOccurred
 
@@ -1316,7 +1316,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                                         as PrintProcessingExceptionMessage;
             // Same mapping as procedure_ProcedureErrorOccurred: null stops the procedure, and an
             // unknown answer abandons the print job.
-            if (message == null) return ProcedureTraitement.ErrorResult.AbortProcedure;
+            if (message == null) return ProcedureTraitement.ErrorResult.None;
             switch (message.Result)
             {
                 case PrintProcessingExceptionMessage.ExceptionResult.Retry:
@@ -1324,9 +1324,9 @@ namespace CALRITRA.Compagnons.TAI.Models
                 case PrintProcessingExceptionMessage.ExceptionResult.Ignore:
                     return ProcedureTraitement.ErrorResult.Ignore;
                 case PrintProcessingExceptionMessage.ExceptionResult.Abort:
-                    return ProcedureTraitement.ErrorResult.AbortProcedure;
+                    return ProcedureTraitement.ErrorResult.None;
                 default:
-                    return ProcedureTraitement.ErrorResult.AbortPrintJob;
+                    return ProcedureTraitement.ErrorResult.Abort;
             }
         } // procedure_ActionErrorOccurred
 
@@ -1356,7 +1356,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                                         as PrintProcessingExceptionMessage;
             // Same mapping as procedure_ProcedureErrorOccurred: null stops the procedure, and an
             // unknown answer abandons the print job.
-            if (message == null) return ProcedureTraitement.ErrorResult.AbortProcedure;
+            if (message == null) return ProcedureTraitement.ErrorResult.None;
             switch (message.Result)
             {
                 case PrintProcessingExceptionMessage.ExceptionResult.Retry:
@@ -1364,9 +1364,9 @@ namespace CALRITRA.Compagnons.TAI.Models
                 case PrintProcessingExceptionMessage.ExceptionResult.Ignore:
                     return ProcedureTraitement.ErrorResult.Ignore;
                 case PrintProcessingExceptionMessage.ExceptionResult.Abort:
-                    return ProcedureTraitement.ErrorResult.AbortProcedure;
+                    return ProcedureTraitement.ErrorResult.None;
                 default:
-                    return ProcedureTraitement.ErrorResult.AbortPrintJob;
+                    return ProcedureTraitement.ErrorResult.Abort;
             }
         } // procedure_DocumentErrorOccurred
 
@@ -1469,7 +1469,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 // and parameters are left untouched.
                 if (m.PrinterName == "")
                 {
-                    result = ProcedureTraitement.InteractionRequestResult.Ignored;
+                    result = ProcedureTraitement.InteractionRequestResult.CancelAction;
                     return true;
                 }
 
@@ -1502,7 +1502,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 }
 
                 // Traitement effectué
-                result = ProcedureTraitement.InteractionRequestResult.Copied;
+                result = ProcedureTraitement.InteractionRequestResult.Ok;
                 return true;
             }
 
@@ -1541,14 +1541,14 @@ namespace CALRITRA.Compagnons.TAI.Models
                                                                                                                 Dictionary<string, object> parameters)
         {
             // Stays Failed when interactionRequestSelectPrinter does not handle the request.
-            ProcedureTraitement.InteractionRequestResult result = ProcedureTraitement.InteractionRequestResult.Failed;
+            ProcedureTraitement.InteractionRequestResult result = ProcedureTraitement.InteractionRequestResult.NoReply;
 
             // Impression directe vers imprimante sélectionnée
             if (interactionRequestSelectPrinter(procedure, printJob, pageFrom, pageTo, action, parameters, ref result))
             {
                 // A declined print counts as a printing action, so ActionPerformedOnly mode does
                 // not print the job again at the end.
-                if (result == ProcedureTraitement.InteractionRequestResult.Ignored)
+                if (result == ProcedureTraitement.InteractionRequestResult.CancelAction)
                     printingActionPerformed = true;
                 return result;
             }

@@ -14,7 +14,7 @@ using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CALRITRA.Compagnons.TAI.Views
 {

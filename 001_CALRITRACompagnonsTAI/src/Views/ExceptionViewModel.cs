@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using CALRITRA.Compagnons.TAI.Events;
 using CALRITRA.Compagnons.TAI.Interfaces;
 using CALRITRA.Compagnons.TAI.Localization;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Practices.Prism.ViewModel;
 
 namespace CALRITRA.Compagnons.TAI.Views

@@ -5,7 +5,7 @@ namespace CALRITRA.Compagnons.TAI.Views
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
 
-    using Hardcodet.Wpf.TaskbarNotification;
+    using H.NotifyIcon;
 
     /// <summary>
     /// Represents a notification balloon.

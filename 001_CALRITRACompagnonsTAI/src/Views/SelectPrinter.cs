@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using CALRITRA.Compagnons.TAI.Events;
 using CALRITRA.Compagnons.TAI.Interfaces;
