@@ -20,5 +20,15 @@ namespace CALRITRA.Compagnons.TAI.Views
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// The answer (Retry, Ignore or Abort) is set on the message, then the dialog closes.
+        /// </summary>
+        private void Answer_Click(object sender, RoutedEventArgs e)
+        {
+            var message = (Interfaces.PrintProcessingExceptionMessage)((ExceptionViewModel)DataContext).Message;
+            message.Result = (Interfaces.PrintProcessingExceptionMessage.ExceptionResult)System.Enum.Parse(typeof(Interfaces.PrintProcessingExceptionMessage.ExceptionResult), (string)((FrameworkElement)sender).Tag);
+            DialogResult = true;
+        }
     }
 }

@@ -613,5 +613,10 @@ namespace CALRITRA.Compagnons.TAI.Views
         {
             InitializeComponent();
         }
+
+        private void Close_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

@@ -18,6 +18,11 @@ namespace CALRITRA.Compagnons.TAI.Views
 		{
 			this.InitializeComponent();
 		}
+
+		private void Close_Click(object sender, RoutedEventArgs e)
+		{
+			DialogResult = true;
+		}
 		#endregion Constructors 
 	}
 }
