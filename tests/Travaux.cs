@@ -48,6 +48,20 @@ namespace CALRITRA.Compagnons.TAI.Tests
             }
         }
 
+        /// <summary>Page of the job holding the given printed texts (x, y, text).</summary>
+        public static TravauxImpression.Page Page(TravailImpression travail, int numero, params TravauxImpression.SortieTexte[] textes)
+        {
+            return new TravauxImpression.Page(numero, null, new List<TravauxImpression.SortieTexte>(textes), travail, travail.Parametres);
+        }
+
+        /// <summary>The folder written with backslashes, as the engine's paths are (MONO_IOMAP maps them).</summary>
+        public static string Windows(string chemin)
+        {
+            return chemin.Replace('/', '\\');
+        }
+
+        public const string ChaineODBC = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=tai;Uid=tai;Pwd=tai;";
+
         public static TravailImpression Ouvrir(string dossier, string numero, params string[] procedures)
         {
             EcrireInf(dossier, numero, procedures: procedures);
