@@ -196,6 +196,12 @@ int pdfOpenImportFile(pdf_t *pdf, const char *file, int pwdType, const char *pas
     if (pdf->import_pages < 0) { pdf->import[0] = 0; return -1 + fail(pdf, "Fichier PDF illisible :", file); }
     return 0;
 }
+int pdfOpenImportFileW(pdf_t *pdf, const uint16_t *file, int pwdType, const uint16_t *password)
+{
+    char path[1024];
+    utf16_to_utf8(file, path, sizeof path);
+    return pdfOpenImportFile(pdf, path, pwdType, NULL);
+}
 int pdfCloseImportFile(pdf_t *pdf) { pdf->import[0] = 0; pdf->import_pages = 0; return 1; }
 int pdfGetInPageCount(pdf_t *pdf) { return pdf->import[0] ? pdf->import_pages : 0; }
 int pdfGetInPDFVersion(pdf_t *pdf) { return pdf->import[0] ? pdf->import_version : -1; }
