@@ -133,3 +133,71 @@ namespace CALRITRA.Compagnons.TAI.Tests
         }
     }
 }
+
+namespace CALRITRA.Compagnons.TAI.Tests
+{
+    /// <summary>
+    /// A plain HTTP listener on 127.0.0.1: each request is kept, and answered by the test's handler
+    /// from its path and body (status code, then body).
+    /// </summary>
+    public sealed class HttpEcoute : IDisposable
+    {
+        public class Requete
+        {
+            public string Methode;
+            public string Chemin;
+            public string Requete_;
+            public string Entetes;
+            public string Corps;
+        }
+
+        private readonly HttpListener ecoute = new HttpListener();
+        public readonly List<Requete> Recues = new List<Requete>();
+        public readonly string Adresse;
+
+        public HttpEcoute(Func<Requete, KeyValuePair<int, string>> repondre)
+        {
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
+            Adresse = "http://127.0.0.1:" + port + "/";
+            ecoute.Prefixes.Add(Adresse);
+            ecoute.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext contexte = ecoute.GetContext();
+                        Requete requete = new Requete
+                        {
+                            Methode = contexte.Request.HttpMethod,
+                            Chemin = contexte.Request.Url.AbsolutePath,
+                            Requete_ = contexte.Request.Url.Query,
+                            Entetes = contexte.Request.Headers.ToString(),
+                            Corps = new StreamReader(contexte.Request.InputStream, Encoding.UTF8).ReadToEnd()
+                        };
+                        lock (Recues)
+                            Recues.Add(requete);
+                        KeyValuePair<int, string> reponse = repondre(requete);
+                        contexte.Response.StatusCode = reponse.Key;
+                        byte[] octets = Encoding.UTF8.GetBytes(reponse.Value);
+                        contexte.Response.ContentType = "application/json; charset=utf-8";
+                        contexte.Response.OutputStream.Write(octets, 0, octets.Length);
+                        contexte.Response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+                catch (InvalidOperationException) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            ecoute.Close();
+        }
+    }
+}
