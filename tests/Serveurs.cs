@@ -102,10 +102,7 @@ namespace CALRITRA.Compagnons.TAI.Tests
 
         public FtpServeur(string utilisateur, string motPasse)
         {
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            Port = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
+            Port = PortLibre();
             processus = Process.Start(new ProcessStartInfo("/usr/bin/python3",
                 string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u {2} -P {3}", Port, Dossier, utilisateur, motPasse))
             { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
@@ -124,6 +121,16 @@ namespace CALRITRA.Compagnons.TAI.Tests
                 }
             }
             throw new InvalidOperationException("Le serveur FTP ne démarre pas.");
+        }
+
+        /// <summary>A TCP port of 127.0.0.1 that nothing listens on.</summary>
+        public static int PortLibre()
+        {
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
+            return port;
         }
 
         public void Dispose()
@@ -157,11 +164,7 @@ namespace CALRITRA.Compagnons.TAI.Tests
 
         public HttpEcoute(Func<Requete, KeyValuePair<int, string>> repondre)
         {
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
-            Adresse = "http://127.0.0.1:" + port + "/";
+            Adresse = "http://127.0.0.1:" + FtpServeur.PortLibre() + "/";
             ecoute.Prefixes.Add(Adresse);
             ecoute.Start();
             new Thread(() =>

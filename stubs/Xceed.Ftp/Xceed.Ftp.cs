@@ -60,7 +60,7 @@ namespace Xceed.Ftp
 
     public class FtpClient
     {
-        private FluentFTP.FtpClient client;
+        private FluentFTP.FtpClient ftp;
         private string hostName;
         private int port;
         private bool explicitTls;
@@ -73,11 +73,6 @@ namespace Xceed.Ftp
         public TextWriter TraceWriter { get; set; }
         public RepresentationType RepresentationType { get; set; }
         public bool SendTelnetInterruptSignal { get; set; }
-
-        private FluentFTP.FtpClient ftp
-        {
-            get { return client; }
-        }
 
         public void Connect(string hostName, int port)
         {
@@ -97,9 +92,9 @@ namespace Xceed.Ftp
                 throw new InvalidOperationException("Le client FTP n'est pas connecté.");
             NetworkCredential credentials = new NetworkCredential(userName, password);
             if (Proxy == null)
-                client = new FluentFTP.FtpClient(hostName, credentials, port);
+                ftp = new FluentFTP.FtpClient(hostName, credentials, port);
             else
-                client = new FtpClientHttp11Proxy(new FtpProxyProfile
+                ftp = new FtpClientHttp11Proxy(new FtpProxyProfile
                 {
                     ProxyHost = Proxy.HostName,
                     ProxyPort = Proxy.Port,
@@ -132,9 +127,9 @@ namespace Xceed.Ftp
 
         public void Disconnect()
         {
-            if (client != null)
+            if (ftp != null)
                 ftp.Disconnect();
-            client = null;
+            ftp = null;
             State = FtpState.NotConnected;
         }
 
