@@ -81,11 +81,19 @@ namespace CALRITRA.Compagnons.TAI.Tests
         public void LActionMailevaRefuseUneDemandeIncomplete()
         {
             Moteur.ServeursFTP = new SortedList<string, ServeurFTP>();
-            Assert.Throws<ActionMailevaException>(() => maileva("Inconnu").Executer(document));
+            Assert.Equal("Le compte FTP n'existe pas", Assert.Throws<ActionMailevaException>(() => maileva("Inconnu").Executer(document)).Message);
             Moteur.ServeursFTP.Add("Maileva", new ServeurFTP { Nom = "Maileva", Serveur = "127.0.0.1", Port = 1 });
             ActionMaileva action = maileva("Maileva");
             action.Affranchissement = "PIGEON";
-            Assert.Throws<ActionMailevaException>(() => action.Executer(document));
+            Assert.Equal("Classe d'affranchissement invalide", Assert.Throws<ActionMailevaException>(() => action.Executer(document)).Message);
+            // A C6 fold holds 4 sheets: a 5-page document printed on one side is refused.
+            ActionPDF pdf = (ActionPDF)procedure.CreerAction(NatureAction.PDF);
+            pdf.Destination = Travaux.Windows(Path.Combine(dossier, "{Client}-5.pdf"));
+            pdf.Executer(document.Concat(document.Take(2)).ToList());
+            action = maileva("Maileva");
+            action.FormatEnveloppe = "C6";
+            action.Documents = pdf.Destination;
+            Assert.StartsWith("La capacité de formation des plis a été dépassée : le document", Assert.Throws<ActionMailevaException>(() => action.Executer(document)).Message);
             action = maileva("Maileva");
             action.Documents = Travaux.Windows(Path.Combine(dossier, "absent.pdf"));
             Assert.StartsWith("Type de document non pris en charge", Assert.Throws<ActionMailevaException>(() => action.Executer(document)).Message);

@@ -71,6 +71,7 @@ namespace CALRITRA.Compagnons.TAI.Tests
             Assert.Equal("Facture 42", procedure.Variables["Nom de l'impression"].Valeur);
             Assert.Equal("SIG-9", procedure.Variables["Signature de l'impression"].Valeur);
             Assert.Equal("jdupont", procedure.Variables["Utilisateur de l'impression"].Valeur);
+            Assert.Equal("JOB", procedure.Variables["Numéro d'identification unique de l'impression"].Valeur);
             Assert.Equal("jd@example.org", procedure.Variables["Email de l'utilisateur de l'impression"].Valeur);
             Assert.Equal(travail.DateHeure, procedure.Variables["Date/heure de l'impression"].Valeur);
             Assert.Matches("^[0-9a-f]{32}$", (string)procedure.Variables["Numéro d'identification unique (GUID)"].Valeur);
@@ -150,6 +151,35 @@ namespace CALRITRA.Compagnons.TAI.Tests
             Assert.True(condition("Echéance", OperateurConditionnel.Egal, new DateTime(2026, 12, 14)));
             Assert.True(condition("Echéance", OperateurConditionnel.Inferieur, new DateTime(2027, 1, 1)));
             Assert.False(condition("Echéance", OperateurConditionnel.Superieur, new DateTime(2027, 1, 1)));
+
+            // Typed text outputs read their text in their culture and input format.
+            VariableSortieTexte total = (VariableSortieTexte)procedure.CreerVariable(NatureVariable.SortieTexte, "Total");
+            total.CritereTexte = "TOTAL ";
+            total.ValeurCaractere = 7;
+            total.Type = TypeVariable.Numerique;
+            total.CultureInputFormat = System.Globalization.CultureInfo.GetCultureInfo("fr-FR");
+            VariableSortieTexte date = (VariableSortieTexte)procedure.CreerVariable(NatureVariable.SortieTexte, "Date");
+            date.CritereTexte = "LE ";
+            date.ValeurCaractere = 4;
+            date.Type = TypeVariable.DateHeure;
+            date.InputFormat = "dd/MM/yyyy";
+            Page p = page(new PrintedText(100, 300, "TOTAL 1234,56"), new PrintedText(100, 400, "LE 14/12/2026"));
+            calculer(total, p);
+            calculer(date, p);
+            Assert.True(condition("Total", OperateurConditionnel.Superieur, 1000m));
+            Assert.True(condition("Date", OperateurConditionnel.Inferieur, new DateTime(2027, 1, 1)));
+            Assert.Equal(1234.56m.ToString("F2"), procedure.RemplacerVariables("{Total^F2}"));
+
+            // Values survive a save and reload of the procedure whatever the machine's culture.
+            List<Condition> conditions = new List<Condition>
+            {
+                new Condition(procedure) { OperandeGauche = "Total", Operateur = OperateurConditionnel.Egal, OperandeDroite = new object[] { 12.5m } },
+                new Condition(procedure) { OperandeGauche = "Date", Operateur = OperateurConditionnel.Inferieur, OperandeDroite = new object[] { new DateTime(2030, 1, 31) } }
+            };
+            List<Condition> relues = new List<Condition>();
+            Condition.DeserialiserConditions(Condition.SerialiserConditions(conditions), procedure, relues);
+            Assert.Equal(new object[] { 12.5m }, relues[0].OperandeDroite);
+            Assert.Equal(new object[] { new DateTime(2030, 1, 31) }, relues[1].OperandeDroite);
         }
 
         [Fact]
@@ -257,7 +287,9 @@ namespace CALRITRA.Compagnons.TAI.Tests
 
             action.CodeType = DotNetCodeType.CSharp;
             action.SourceCode = "public class Code { void Run() { erreur } }";
-            Assert.StartsWith("La compilation a échoué", Assert.Throws<ActionDotNetCodeException>(() => action.Executer(new List<Page>())).Message);
+            Assert.StartsWith("La compilation a échoué :" + Environment.NewLine + "Ligne 1 :", Assert.Throws<ActionDotNetCodeException>(() => action.Executer(new List<Page>())).Message);
+            action.SourceCode = "public class Code { }";
+            Assert.Equal("Impossible de trouver la classe", Assert.Throws<ActionDotNetCodeException>(() => action.Executer(new List<Page>())).Message);
         }
     }
 }

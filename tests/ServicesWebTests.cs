@@ -129,6 +129,8 @@ namespace CALRITRA.Compagnons.TAI.Tests
                 Assert.Equal("T-77", transaction);
                 Assert.Contains("referenceFournisseur=REF-1", service.Recues.Last().Corps);
                 Assert.Equal("<transaction statut='OUVERTE'/>", contralia.GetTransactionStatus());
+                contralia.InviteToSign("S1", "https://ok", "https://ko", 3, "Votre offre", "Signez");
+                Assert.Contains("&mailsubject=Votre%20offre&", service.Recues.Last().Corps);
                 Assert.Equal("Transaction incomplete", Assert.Throws<Exception>(() => contralia.TerminateTransaction()).Message);
                 Assert.Throws<ArgumentNullException>(() => new Contralia(" ", "user", "secret"));
             }
@@ -177,6 +179,12 @@ namespace CALRITRA.Compagnons.TAI.Tests
             Assert.Equal(new[] { "String:ACME", "String:Globex" }, valeurs("Client"));
             Assert.All(rapport.Descendants("Table"), t => Assert.Equal(new[] { "srv", "compta", "u", "p" }, new[] { "Server", "Database", "User", "Password" }.Select(a => (string)t.Attribute(a))));
             Assert.Equal(2, rapport.Descendants("Table").Count());
+
+            // The pool keeps the report: the next document's export holds its own values only.
+            ((VariableConstante)procedure.Variables["Client"]).Constante = "Initech";
+            action.Executer(document);
+            rapport = System.Xml.Linq.XElement.Load(Path.Combine(dossier, "export", "Initech.xml"));
+            Assert.Equal(new[] { "String:Initech", "String:Globex" }, valeurs("Client"));
         }
 
         [Fact]

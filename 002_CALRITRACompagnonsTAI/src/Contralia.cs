@@ -380,7 +380,7 @@ namespace CALRITRA.Compagnons.TAI
 			request.AddParameter("urlSuccess",successUrl);
 			request.AddParameter("urlFailure",failureUrl);
 			request.AddParameter("validity",validity);
-			request.AddParameter("mailsubject ",mailSubject);
+			request.AddParameter("mailsubject",mailSubject);
 			request.AddParameter("mailbody",mailBody);
 			IRestResponse response=client.Execute(request);
 			throwExceptionOnError(response);

@@ -51,7 +51,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Impossible de trouver la classe {0}
+        ///   Recherche une chaîne localisée semblable à Impossible de trouver la classe
         /// </summary>
         internal static string ActionDotNetCode_ClassNotFound {
             get {
@@ -60,7 +60,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
 
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à La compilation a échoué : {0}
+        ///   Recherche une chaîne localisée semblable à La compilation a échoué :
         /// </summary>
         internal static string ActionDotNetCode_CompilationFailed {
             get {
@@ -69,7 +69,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
 
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Une erreur inconnue est survenue lors de la fermeture du PDF : {0}
+        ///   Recherche une chaîne localisée semblable à Une erreur inconnue est survenue lors de la fermeture du PDF
         /// </summary>
         internal static string ActionMaileva_ClosingPDFLibraryFailed {
             get {
@@ -78,7 +78,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à La capacité de formation des plis a été dépassée : {0} pages dont {1} imprimées recto seul par pli ne peut pas accueillir le document {2} qui contient {3} pages
+        ///   Recherche une chaîne localisée semblable à La capacité de formation des plis a été dépassée : le document {0} ne tient pas dans un pli de {1} feuilles
         /// </summary>
         internal static string ActionMaileva_DocumentFoldCapacityOverflow {
             get {
@@ -87,7 +87,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à La capacité de formation des plis a été dépassée : {0} pages dont {1} imprimées recto seul par pli est insuffisant pour traiter le document {2}
+        ///   Recherche une chaîne localisée semblable à La capacité de formation des plis a été dépassée : le pli est insuffisant pour traiter le document
         /// </summary>
         internal static string ActionMaileva_FoldCapacityOverflow {
             get {
@@ -105,7 +105,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Code pays invalide : {0}
+        ///   Recherche une chaîne localisée semblable à Code pays invalide : {0} ({1})
         /// </summary>
         internal static string ActionMaileva_InvalidCountryCode {
             get {
@@ -114,7 +114,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Classe d&apos;affranchissement invalide : {0}
+        ///   Recherche une chaîne localisée semblable à Classe d'affranchissement invalide
         /// </summary>
         internal static string ActionMaileva_InvalidPostageClass {
             get {
@@ -186,7 +186,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Les informations nécessaires pour Chorus ne sont pas complètes
+        ///   Recherche une chaîne localisée semblable à Les informations nécessaires pour Chorus ne sont pas complètes : {0}
         /// </summary>
         internal static string ActionMaileva_MissingRequiredData {
             get {
@@ -195,7 +195,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Aucun document trouvé pour le stockage : {0}
+        ///   Recherche une chaîne localisée semblable à Aucun document trouvé pour le stockage
         /// </summary>
         internal static string ActionMaileva_NoDocumentFound {
             get {
@@ -249,7 +249,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Compte Digiposte inconnu {0}
+        ///   Recherche une chaîne localisée semblable à Compte Digiposte inconnu
         /// </summary>
         internal static string ActionMaileva_UnknownDigiposteRecipient {
             get {
@@ -258,7 +258,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Le compte FTP n&apos;existe pas : {0}
+        ///   Recherche une chaîne localisée semblable à Le compte FTP n'existe pas
         /// </summary>
         internal static string ActionMaileva_UnknownFTPAccount {
             get {
@@ -267,7 +267,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Adresse du destinataire inconnue pour : {0}
+        ///   Recherche une chaîne localisée semblable à Adresse du destinataire inconnue
         /// </summary>
         internal static string ActionMaileva_UnknownRecipientAddress {
             get {
@@ -276,7 +276,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Adresse de l&apos;expediteur inconnue pour : {0}
+        ///   Recherche une chaîne localisée semblable à Adresse de l'expediteur inconnue
         /// </summary>
         internal static string ActionMaileva_UnknownSenderAddress {
             get {
@@ -285,7 +285,7 @@ namespace CALRITRA.Compagnons.TAI.Localization {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Type de document non pris en charge : {0}
+        ///   Recherche une chaîne localisée semblable à Type de document non pris en charge
         /// </summary>
         internal static string ActionMaileva_UnsupportedDocumentType {
             get {

@@ -315,9 +315,10 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                 if (kvp.Value.Count == 0)
                     continue;
 
-                // Values from every entry in the list are added to this collection, which lets a
-                // multi-value parameter receive several discrete values.
-                ParameterValues pvValeurs = rpt.DataDefinition.ParameterFields[kvp.Key].CurrentValues;
+                // Values from every entry in the list are added to a new collection, which lets a
+                // multi-value parameter receive several discrete values and none of an earlier
+                // document's, as the pool keeps the report.
+                ParameterValues pvValeurs = new ParameterValues();
 
                 foreach (string valeur in kvp.Value)
                 {

@@ -340,10 +340,13 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                     {
                         representation += " ou ";
                     }
-                    // Values are written with their default ToString, so numbers and dates are
-                    // formatted in the current culture. The constructor reads them back with the
-                    // variable's culture and format.
-                    representation += "(" + operandeGauche + " " + operateur.ToString() + " " + valeurDroite.ToString() + ")";
+                    // Numbers and dates are written in the variable's culture and input format,
+                    // the way the constructor reads them back.
+                    Variable variable = procedure.Variables.ContainsKey(operandeGauche) ? procedure.Variables[operandeGauche] : null;
+                    string texte = valeurDroite is IFormattable && variable != null
+                        ? ((IFormattable)valeurDroite).ToString(valeurDroite is DateTime && variable.InputFormat.Trim() != "" ? variable.InputFormat : null, variable.CultureInputFormat)
+                        : valeurDroite.ToString();
+                    representation += "(" + operandeGauche + " " + operateur.ToString() + " " + texte + ")";
                 }
             }
             return representation;

@@ -4,7 +4,7 @@ using CALRITRA.Compagnons.TAI.TravauxImpression;
 namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 {
     /// <summary>
-    /// System variable holding the job's unique identifier, taken from the job name and evaluated
+    /// System variable holding the job's unique identifier, taken from the job number and evaluated
     /// once per batch.
     /// </summary>
     public class VariableNumeroImpression : Variable
@@ -37,7 +37,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 
         public override void Calculer(Page page)
         {
-            valeurCalculee = page.TravailImpression.Nom;
+            valeurCalculee = page.TravailImpression.Numero;
         }
 
         /// <summary>
