@@ -19,9 +19,20 @@ namespace CALRITRA.Compagnons.TAI.Tests
             Travaux.EcrireInf(reception, "JOB");
             Travaux.EcrireSpool(reception, "JOB");
 
-            Exception refus = Assert.ThrowsAny<Exception>(() => Moteur.TraiterTravailImpression(reception, "JOB"));
+            // The server program prints a job's failure and goes on.
+            StringWriter sortie = new StringWriter();
+            TextWriter erreurs = Console.Error;
+            Console.SetError(sortie);
+            try
+            {
+                Serveur.Program.Traiter("JOB");
+            }
+            finally
+            {
+                Console.SetError(erreurs);
+            }
 
-            Assert.Equal("Utilisateur non autorisé à utiliser les services de TAI.", refus.Message);
+            Assert.Equal("JOB : Utilisateur non autorisé à utiliser les services de TAI.", sortie.ToString().Trim());
             Assert.Empty(Directory.GetFiles(reception));
             string erreur = Assert.Single(Directory.GetFiles(Path.Combine(dossier, "Erreurs"), "*" + Moteur.ExtensionFichierErreur));
             Assert.Contains("Utilisateur non autorisé", File.ReadAllText(erreur));

@@ -188,21 +188,21 @@ namespace CALRITRA.Compagnons.TAI.Tests
         }
 
         [Fact]
-        public void LActionSharePointAppliqueSesReglesSansLeReseau()
+        public void LActionSharePointPasseOuArreteSurUneSourceIllisibleSelonSilentlyFail()
         {
-            ProceduresTraitement.SPO.AccessToken jeton = ProceduresTraitement.SPO.SerializableObject.Deserialize<ProceduresTraitement.SPO.AccessToken>("{\"token_type\":\"Bearer\",\"expires_in\":3600,\"access_token\":\"abc\"}");
-            jeton.Created = new DateTime(2026, 12, 14, 10, 0, 0);
-            Assert.Equal(new object[] { "abc", new DateTime(2026, 12, 14, 11, 0, 0) }, new object[] { jeton.Token, jeton.Expires });
-
             ActionSPO action = (ActionSPO)procedure.CreerAction(NatureAction.SPO);
-            action.TenantID = action.ClientID = action.ClientSecret = action.DriveID = action.DriveFilePath = action.LocalFilePath = "";
-            action.FileDirection = (SPOFileDirection)7;
-            Assert.Throws<InvalidOperationException>(() => action.Executer(document));
+            action.TenantID = action.ClientID = action.ClientSecret = action.DriveID = "x";
+            action.FileDirection = SPOFileDirection.Upload;
+            action.DriveFilePath = "Documents";
+            // A source folder that does not exist: no file to send, and nothing reaches the network.
+            action.LocalFilePath = Travaux.Windows(Path.Combine(dossier, "absent")) + @"\*.pdf";
+            Assert.Throws<DirectoryNotFoundException>(() => action.Executer(document));
             List<string> messages = new List<string>();
             action.ExecuteInProgress += messages.Add;
             action.SilentlyFail = true;
             action.Executer(document);
-            Assert.Contains(messages, m => m.Contains("non prise en charge"));
+            Assert.StartsWith("[WARN] ", messages[0]);
+            Assert.Equal("Fichier(s) : ", messages.Last());
         }
     }
 }

@@ -2,7 +2,8 @@
  * Stand-in for the DynaPDF native library, which is not available here.
  * It keeps each instance's pages, imported file and settings, and writes a plain valid PDF
  * (one page per page appended or imported, with the texts written on it) when the output is
- * closed. Page contents (EMF, images, templates, imported page contents) are not rendered.
+ * closed. Page contents (EMF, images, templates, imported page contents) are not rendered, and
+ * passwords and encryption are not applied.
  * The licence key is always refused. Strings declared LPWStr arrive as UTF-16; the others as UTF-8.
  */
 #include <stdint.h>
@@ -10,12 +11,14 @@
 #include <stdlib.h>
 #include <string.h>
 
-typedef struct { double width, height; char source[256]; char *content; size_t length; } page_t;
+/* A page; an empty one is a slot left by a page move, filled by the next import. */
+typedef struct { double width, height; char source[256]; char *content; size_t length; int empty; } page_t;
+typedef struct { double box[4]; int rotate; } in_page_t;
 
 typedef struct {
     page_t *pages; int count, capacity, current;
     char output[1024]; int in_memory, open;
-    char import[1024]; int import_pages, import_version;
+    char import[1024]; int import_pages, import_version; in_page_t *import_boxes;
     int version, templates, fonts;
     char info[6][256];
     double page_width, page_height;
@@ -76,23 +79,42 @@ static void append_content(page_t *page, const char *text)
     page->length += n;
 }
 
-/* Pages of a PDF file: its page objects, counted as "/Type /Page" not followed by "s". */
-static int count_pages(const char *file, int *version)
+/* Reads "key [a b c d]" or "key n" between start and end. */
+static int read_numbers(const char *start, const char *end, const char *key, double *values, int count)
+{
+    const char *k = memmem(start, end - start, key, strlen(key));
+    if (!k) return 0;
+    return count == 4 ? sscanf(k + strlen(key), " [%lf %lf %lf %lf", values, values + 1, values + 2, values + 3) == 4
+                      : sscanf(k + strlen(key), " %lf", values) == 1;
+}
+
+/* Pages of a PDF file: its page objects, counted as "/Type /Page" not followed by "s", each with
+ * its media box (its own, else the first of the file, else A4) and rotation. */
+static int count_pages(const char *file, int *version, in_page_t **boxes)
 {
     FILE *f = fopen(file, "rb");
     char *data, *p;
     long size;
     int pages = 0;
+    double inherited[4] = { 0, 0, 595.0, 842.0 }, rotate;
     if (!f) return -1;
     fseek(f, 0, SEEK_END); size = ftell(f); fseek(f, 0, SEEK_SET);
     data = calloc(size + 1, 1);
     if (fread(data, 1, size, f) != (size_t)size || size < 8 || memcmp(data, "%PDF-1.", 7) != 0) { fclose(f); free(data); return -1; }
     fclose(f);
     *version = data[7] - '0';
+    read_numbers(data, data + size, "/MediaBox", inherited, 4);
     for (p = data; (p = memmem(p, data + size - p, "/Type", 5)) != NULL; p += 5) {
-        char *q = p + 5;
+        char *q = p + 5, *start = p, *end;
         while (*q == ' ' || *q == '\r' || *q == '\n') q++;
-        if (strncmp(q, "/Page", 5) == 0 && q[5] != 's') pages++;
+        if (strncmp(q, "/Page", 5) != 0 || q[5] == 's') continue;
+        while (start > data && memcmp(start, " obj", 4) != 0) start--;
+        end = memmem(q, data + size - q, "endobj", 6);
+        if (!end) end = data + size;
+        *boxes = realloc(*boxes, (pages + 1) * sizeof(in_page_t));
+        if (!read_numbers(start, end, "/MediaBox", (*boxes)[pages].box, 4)) memcpy((*boxes)[pages].box, inherited, sizeof inherited);
+        (*boxes)[pages].rotate = read_numbers(start, end, "/Rotate", &rotate, 1) ? (int)rotate : 0;
+        pages++;
     }
     free(data);
     return pages;
@@ -111,7 +133,7 @@ static void pdf_escape(const char *in, char *out, size_t size)
 /* Writes the document: catalog, page tree, a Helvetica font, the pages and their contents, the info dictionary. */
 static int write_pdf(pdf_t *pdf)
 {
-    static const char *keys[6] = { "Author", "Creator", "Keywords", "Producer", "Subject", "Title" };
+    static const char *keys[6] = { "Author", "Producer", "Keywords", "Creator", "Subject", "Title" };
     char *out = NULL, text[600];
     size_t size = 0, *offsets;
     int objects = 4 + 2 * pdf->count, i;
@@ -123,12 +145,12 @@ static int write_pdf(pdf_t *pdf)
     for (i = 0; i < pdf->count; i++) fprintf(f, " %d 0 R", 5 + 2 * i);
     fprintf(f, " ] >>\nendobj\n");
     offsets[3] = ftell(f); fprintf(f, "3 0 obj\n<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>\nendobj\n");
-    offsets[4] = ftell(f); fprintf(f, "4 0 obj\n<< /Producer (dynapdf stand-in)");
+    offsets[4] = ftell(f); fprintf(f, "4 0 obj\n<<%s", pdf->info[1][0] ? "" : " /Producer (dynapdf stand-in)");
     for (i = 0; i < 6; i++) if (pdf->info[i][0]) { pdf_escape(pdf->info[i], text, sizeof text); fprintf(f, " /%s (%s)", keys[i], text); }
     fprintf(f, " >>\nendobj\n");
     for (i = 0; i < pdf->count; i++) {
         page_t *page = pdf->pages + i;
-        pdf_escape(page->source, text, sizeof text);
+        pdf_escape(page->empty ? "page vide" : page->source, text, sizeof text);
         offsets[5 + 2 * i] = ftell(f);
         fprintf(f, "%d 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 %.2f %.2f] /Resources << /Font << /F1 3 0 R >> >> /Contents %d 0 R >>\nendobj\n",
                 5 + 2 * i, page->width, page->height, 6 + 2 * i);
@@ -170,7 +192,7 @@ int pdfFreePDF(pdf_t *pdf)
     pdf->count = pdf->capacity = 0; pdf->current = -1; pdf->open = 0;
     return 1;
 }
-int pdfDeletePDF(pdf_t *pdf) { if (!pdf) return 0; pdfFreePDF(pdf); free(pdf); return 1; }
+int pdfDeletePDF(pdf_t *pdf) { if (!pdf) return 0; pdfFreePDF(pdf); free(pdf->import_boxes); free(pdf); return 1; }
 
 int pdfSetLicenseKey(pdf_t *pdf, const char *key) { return fail(pdf, "Clé de licence refusée :", key); }
 
@@ -183,16 +205,21 @@ static int create(pdf_t *pdf, const char *path)
     path_copy(pdf->output, path, sizeof pdf->output);
     return 1;
 }
-int pdfCreateNewPDF(pdf_t *pdf, const char *path) { return create(pdf, path); }
 int pdfCreateNewPDFW(pdf_t *pdf, const uint16_t *path) { char p[1024]; utf16_to_utf8(path, p, sizeof p); return create(pdf, path ? p : NULL); }
-int pdfOpenOutputFile(pdf_t *pdf, const char *path) { path_copy(pdf->output, path, sizeof pdf->output); pdf->in_memory = 0; return 1; }
-int pdfOpenOutputFileW(pdf_t *pdf, const uint16_t *path) { char p[1024]; utf16_to_utf8(path, p, sizeof p); return pdfOpenOutputFile(pdf, p); }
+int pdfOpenOutputFileW(pdf_t *pdf, const uint16_t *path)
+{
+    char p[1024];
+    utf16_to_utf8(path, p, sizeof p);
+    path_copy(pdf->output, p, sizeof pdf->output);
+    pdf->in_memory = 0;
+    return 1;
+}
 int pdfHaveOpenDoc(pdf_t *pdf) { return pdf->open; }
 
 int pdfOpenImportFile(pdf_t *pdf, const char *file, int pwdType, const char *password)
 {
     path_copy(pdf->import, file, sizeof pdf->import);
-    pdf->import_pages = count_pages(pdf->import, &pdf->import_version);
+    pdf->import_pages = count_pages(pdf->import, &pdf->import_version, &pdf->import_boxes);
     if (pdf->import_pages < 0) { pdf->import[0] = 0; return -1 + fail(pdf, "Fichier PDF illisible :", file); }
     return 0;
 }
@@ -202,47 +229,77 @@ int pdfOpenImportFileW(pdf_t *pdf, const uint16_t *file, int pwdType, const uint
     utf16_to_utf8(file, path, sizeof path);
     return pdfOpenImportFile(pdf, path, pwdType, NULL);
 }
-int pdfCloseImportFile(pdf_t *pdf) { pdf->import[0] = 0; pdf->import_pages = 0; return 1; }
+int pdfCloseImportFile(pdf_t *pdf) { pdf->import[0] = 0; pdf->import_pages = 0; free(pdf->import_boxes); pdf->import_boxes = NULL; return 1; }
 int pdfGetInPageCount(pdf_t *pdf) { return pdf->import[0] ? pdf->import_pages : 0; }
 int pdfGetInPDFVersion(pdf_t *pdf) { return pdf->import[0] ? pdf->import_version : -1; }
 int pdfImportDocInfo(pdf_t *pdf) { return pdf->import[0] != 0; }
-
-/* Imports every page of the import file at DestPage (1-based); returns the number of the last page imported. */
-int pdfImportPDFFile(pdf_t *pdf, int destPage, double scaleX, double scaleY)
+int pdfGetInBBox(pdf_t *pdf, int pageNum, int boundary, double *box)
 {
-    char source[300];
-    int i;
-    if (!pdf->import[0]) return -1 + fail(pdf, "Aucun fichier à importer.", NULL);
-    for (i = 0; i < pdf->import_pages; i++) {
-        snprintf(source, sizeof source, "%s page %d", pdf->import, i + 1);
-        add_page(pdf, destPage - 1 + i, source);
-    }
-    return destPage - 1 + pdf->import_pages;
+    if (!pdf->import[0] || pageNum < 1 || pageNum > pdf->import_pages) return fail(pdf, "Page introuvable.", NULL);
+    memcpy(box, pdf->import_boxes[pageNum - 1].box, 4 * sizeof(double));
+    return 1;
+}
+int pdfGetInOrientation(pdf_t *pdf, int pageNum)
+{
+    return pdf->import[0] && pageNum >= 1 && pageNum <= pdf->import_pages ? pdf->import_boxes[pageNum - 1].rotate : -1 + fail(pdf, "Page introuvable.", NULL);
 }
 
-/* Imports one page of the import file into the current page. */
+/* Imports every page of the import file into the free slots from DestPage (1-based) on: the empty
+ * pages left by page moves, then the end of the document; the pages in place are kept. Returns the
+ * number of the last page imported. */
+int pdfImportPDFFile(pdf_t *pdf, int destPage, double scaleX, double scaleY)
+{
+    int i, position = destPage < 1 ? 0 : destPage - 1;
+    if (!pdf->import[0]) return -1 + fail(pdf, "Aucun fichier à importer.", NULL);
+    for (i = 0; i < pdf->import_pages; i++, position++) {
+        page_t *page;
+        while (position < pdf->count && !pdf->pages[position].empty) position++;
+        page = position < pdf->count ? pdf->pages + position : add_page(pdf, pdf->count, "");
+        position = page - pdf->pages;
+        page->empty = 0;
+        page->width = pdf->import_boxes[i].box[2] - pdf->import_boxes[i].box[0];
+        page->height = pdf->import_boxes[i].box[3] - pdf->import_boxes[i].box[1];
+        snprintf(page->source, sizeof page->source, "%s page %d", pdf->import, i + 1);
+    }
+    return position;
+}
+
+/* Imports one page of the import file into the current page; 0 when done. */
 int pdfImportPageEx(pdf_t *pdf, int pageNum, double scaleX, double scaleY)
 {
     char source[300];
-    if (!pdf->import[0] || pageNum < 1 || pageNum > pdf->import_pages || pdf->current < 0) return fail(pdf, "Page introuvable.", NULL);
+    if (!pdf->import[0] || pageNum < 1 || pageNum > pdf->import_pages || pdf->current < 0) return -1 + fail(pdf, "Page introuvable.", NULL);
     snprintf(source, sizeof source, "%s page %d", pdf->import, pageNum);
     snprintf(pdf->pages[pdf->current].source, sizeof pdf->pages[pdf->current].source, "%s", source);
-    return 1;
+    return 0;
 }
 
 int pdfAppend(pdf_t *pdf) { if (!pdf->open) return fail(pdf, "Aucun document ouvert.", NULL); add_page(pdf, pdf->count, "page ajoutée"); return 1; }
 int pdfEndPage(pdf_t *pdf) { return pdf->current >= 0; }
+/* Moves a page to Dest, into an empty page or past the end (empty pages fill the gap), else
+ * before the page there; its place stays as an empty page. */
 int pdfMovePage(pdf_t *pdf, int source, int dest)
 {
     page_t page;
-    if (source < 1 || source > pdf->count || dest < 1 || dest > pdf->count) return fail(pdf, "Page introuvable.", NULL);
+    if (source < 1 || source > pdf->count || dest < 1) return fail(pdf, "Page introuvable.", NULL);
     page = pdf->pages[source - 1];
-    memmove(pdf->pages + source - 1, pdf->pages + source, (pdf->count - source) * sizeof(page_t));
-    memmove(pdf->pages + dest, pdf->pages + dest - 1, (pdf->count - dest) * sizeof(page_t));
-    pdf->pages[dest - 1] = page;
+    memset(pdf->pages + source - 1, 0, sizeof(page_t));
+    pdf->pages[source - 1].empty = 1;
+    pdf->pages[source - 1].width = page.width;
+    pdf->pages[source - 1].height = page.height;
+    while (pdf->count < dest) add_page(pdf, pdf->count, "")->empty = 1;
+    if (pdf->pages[dest - 1].empty) pdf->pages[dest - 1] = page;
+    else *add_page(pdf, dest - 1, "") = page;
     return 1;
 }
 
+int pdfSetBBox(pdf_t *pdf, int boundary, double leftX, double leftY, double rightX, double rightY)
+{
+    if (pdf->current < 0) return fail(pdf, "Aucune page ouverte.", NULL);
+    pdf->pages[pdf->current].width = rightX > leftX ? rightX - leftX : leftX - rightX;
+    pdf->pages[pdf->current].height = rightY > leftY ? rightY - leftY : leftY - rightY;
+    return 1;
+}
 int pdfSetPageWidth(pdf_t *pdf, double value) { pdf->page_width = value; if (pdf->current >= 0) pdf->pages[pdf->current].width = value; return value > 0; }
 int pdfSetPageHeight(pdf_t *pdf, double value) { pdf->page_height = value; if (pdf->current >= 0) pdf->pages[pdf->current].height = value; return value > 0; }
 double pdfGetPageWidth(pdf_t *pdf) { return pdf->current >= 0 ? pdf->pages[pdf->current].width : pdf->page_width; }
@@ -273,7 +330,6 @@ int pdfPlaceTemplate(pdf_t *pdf, int handle, double x, double y, double w, doubl
 int pdfLoadFont(pdf_t *pdf, const void *buffer, int size, int style, double fontSize, int embed, int cp) { return pdf->fonts++; }
 int pdfSetFontW(pdf_t *pdf, const uint16_t *name, int style, double size, int embed, int cp) { return pdf->fonts++; }
 int pdfInsertMetafileEx(pdf_t *pdf, const void *buffer, int size, double x, double y, double w, double h) { return pdf->current >= 0 && size > 0; }
-int pdfInsertMetafileFromHandle(pdf_t *pdf, void *handle, double x, double y, double w, double h) { return pdf->current >= 0; }
 int pdfInsertImageEx(pdf_t *pdf, double x, double y, double w, double h, const char *file, int index)
 {
     char path[1024];
@@ -283,23 +339,15 @@ int pdfInsertImageEx(pdf_t *pdf, double x, double y, double w, double h, const c
     fclose(f);
     return 1;
 }
-int pdfReadImageFormat2(pdf_t *pdf, const char *file, int index, int *width, int *height, int *bits, int *useZip)
-{
-    *width = *height = 100; *bits = 24; *useZip = 0;
-    return pdfInsertImageEx(pdf, 0, 0, 0, 0, file, index);
-}
 
 static int close_file(pdf_t *pdf) { return pdf->open ? write_pdf(pdf) : fail(pdf, "Aucun document ouvert.", NULL); }
 int pdfCloseFile(pdf_t *pdf) { return close_file(pdf); }
 int pdfCloseFileEx(pdf_t *pdf, const char *openPwd, const char *ownerPwd, int keyLen, int restrict_) { return close_file(pdf); }
-int pdfCloseAndSignFile(pdf_t *pdf, const char *certFile, const char *password, const char *reason, const char *location) { return close_file(pdf); }
-int pdfCloseAndSignFileEx(pdf_t *pdf, const char *openPwd, const char *ownerPwd, int keyLen, int restrict_, const char *certFile, const char *password, const char *reason, const char *location) { return close_file(pdf); }
 void *pdfGetBuffer(pdf_t *pdf, uint32_t *size) { *size = (uint32_t)pdf->buffer_size; return pdf->buffer; }
 const char *pdfGetErrorMessage(pdf_t *pdf) { return pdf->error; }
 
 /* Settings that the stand-in accepts and does not use. */
 int pdfSetErrorMode(pdf_t *pdf, int v) { return 1; }
-int pdfAddFontSearchPath(pdf_t *pdf, const char *path, int recursive) { return 1; }
 int pdfSetViewerPreferences(pdf_t *pdf, int v, int a) { return 1; }
 int pdfSetTextDrawMode(pdf_t *pdf, int v) { return 1; }
 int pdfSetStrokeColor(pdf_t *pdf, int v) { return 1; }
@@ -315,6 +363,5 @@ int pdfSetDefBitsPerPixel(pdf_t *pdf, int v) { return 1; }
 int pdfSetCompressionLevel(pdf_t *pdf, int v) { return 1; }
 int pdfSetCompressionFilter(pdf_t *pdf, int v) { return 1; }
 int pdfSetColorSpace(pdf_t *pdf, int v) { return 1; }
-int pdfSetWMFPixelPerInch(pdf_t *pdf, int v) { return 1; }
 int pdfSaveGraphicState(pdf_t *pdf) { return 1; }
 int pdfRestoreGraphicState(pdf_t *pdf) { return 1; }
