@@ -48,13 +48,13 @@ namespace CALRITRA.Compagnons.TAI
 
       using (ApplicationDb context = new ApplicationDb())
       {
-        configuration = context.Configurations.FirstOrDefault(c => c.User == Global.UserApplicationLauncher);
+        configuration = context.Configurations.Include(c => c.Maileva).FirstOrDefault(c => c.User == Global.UserApplicationLauncher);
 
         if (configuration == null)
         {
           // Search a default configuration
 
-          Configuration defaultConfiguration = context.Configurations.FirstOrDefault(c => true);
+          Configuration defaultConfiguration = context.Configurations.Include(c => c.Maileva).FirstOrDefault(c => true);
           if (defaultConfiguration != null)
           {
             // The first stored row serves as the shared default for a new account. The clone has
@@ -101,7 +101,8 @@ namespace CALRITRA.Compagnons.TAI
         else
         {
           // Every mapped column is written back, not only the ones that changed. The row for User
-          // must already exist.
+          // must already exist; its Maileva row is written with it, or added when it has none yet.
+          context.Entry(Maileva).State = Maileva.Id == 0 ? EntityState.Added : EntityState.Modified;
           context.Entry(this).State = EntityState.Modified;
         }
 

@@ -129,7 +129,7 @@ namespace Microsoft.Practices.Prism.Events
                 Action<TPayload> action = subscriber.Key;
                 Dispatcher dispatcher = Application.Current != null ? Application.Current.Dispatcher : null;
                 if (subscriber.Value == ThreadOption.UIThread && dispatcher != null && !dispatcher.CheckAccess())
-                    dispatcher.Invoke(action, payload);
+                    dispatcher.BeginInvoke(action, payload);
                 else if (subscriber.Value == ThreadOption.BackgroundThread)
                     System.Threading.Tasks.Task.Run(() => action(payload));
                 else

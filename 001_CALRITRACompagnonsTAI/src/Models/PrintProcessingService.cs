@@ -1111,9 +1111,10 @@ namespace CALRITRA.Compagnons.TAI.Models
             // Prévenir l'utilisateur
             var message = askClient(new PrintProcessingExceptionMessage(messageContext, exception))
                                         as PrintProcessingExceptionMessage;
-            // A null reply, sent on abort, stops the procedure. Retry, Ignore and Abort map to the
-            // matching results, and any other answer abandons the whole print job.
-            if (message == null) return ProcedureTraitement.ErrorResult.None;
+            // A null reply, sent on abort, stops as Abort does: the engine's only stop abandons the
+            // print job. Retry and Ignore map to the matching results, and any other answer
+            // abandons the print job too.
+            if (message == null) return ProcedureTraitement.ErrorResult.Abort;
             switch (message.Result)
             {
                 case PrintProcessingExceptionMessage.ExceptionResult.Retry:
@@ -1121,7 +1122,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 case PrintProcessingExceptionMessage.ExceptionResult.Ignore:
                     return ProcedureTraitement.ErrorResult.Ignore;
                 case PrintProcessingExceptionMessage.ExceptionResult.Abort:
-                    return ProcedureTraitement.ErrorResult.None;
+                    return ProcedureTraitement.ErrorResult.Abort;
                 default:
                     return ProcedureTraitement.ErrorResult.Abort;
             }
@@ -1314,9 +1315,9 @@ namespace CALRITRA.Compagnons.TAI.Models
             // Prévenir l'utilisateur
             var message = askClient(new PrintProcessingExceptionMessage(messageContext, exception))
                                         as PrintProcessingExceptionMessage;
-            // Same mapping as procedure_ProcedureErrorOccurred: null stops the procedure, and an
-            // unknown answer abandons the print job.
-            if (message == null) return ProcedureTraitement.ErrorResult.None;
+            // Same mapping as procedure_ProcedureErrorOccurred: null, Abort and an unknown answer
+            // abandon the print job.
+            if (message == null) return ProcedureTraitement.ErrorResult.Abort;
             switch (message.Result)
             {
                 case PrintProcessingExceptionMessage.ExceptionResult.Retry:
@@ -1324,7 +1325,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 case PrintProcessingExceptionMessage.ExceptionResult.Ignore:
                     return ProcedureTraitement.ErrorResult.Ignore;
                 case PrintProcessingExceptionMessage.ExceptionResult.Abort:
-                    return ProcedureTraitement.ErrorResult.None;
+                    return ProcedureTraitement.ErrorResult.Abort;
                 default:
                     return ProcedureTraitement.ErrorResult.Abort;
             }
@@ -1354,9 +1355,9 @@ namespace CALRITRA.Compagnons.TAI.Models
             // Prévenir l'utilisateur
             var message = askClient(new PrintProcessingExceptionMessage(messageContext, exception))
                                         as PrintProcessingExceptionMessage;
-            // Same mapping as procedure_ProcedureErrorOccurred: null stops the procedure, and an
-            // unknown answer abandons the print job.
-            if (message == null) return ProcedureTraitement.ErrorResult.None;
+            // Same mapping as procedure_ProcedureErrorOccurred: null, Abort and an unknown answer
+            // abandon the print job.
+            if (message == null) return ProcedureTraitement.ErrorResult.Abort;
             switch (message.Result)
             {
                 case PrintProcessingExceptionMessage.ExceptionResult.Retry:
@@ -1364,7 +1365,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 case PrintProcessingExceptionMessage.ExceptionResult.Ignore:
                     return ProcedureTraitement.ErrorResult.Ignore;
                 case PrintProcessingExceptionMessage.ExceptionResult.Abort:
-                    return ProcedureTraitement.ErrorResult.None;
+                    return ProcedureTraitement.ErrorResult.Abort;
                 default:
                     return ProcedureTraitement.ErrorResult.Abort;
             }

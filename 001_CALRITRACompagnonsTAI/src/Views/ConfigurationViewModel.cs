@@ -262,6 +262,8 @@ namespace CALRITRA.Compagnons.TAI.Views
             this.automaticAutualPrinterIsVisible = Global.Configuration.AutomaticActualPrinting;
 
             /// Maileva configuration.
+            // Created first: the sender setters below may raise it.
+            this.MailevaSenderErrorInteractionRequest = new InteractionRequest<Notification>();
             MailevaUser = Global.Configuration.Maileva.User;
             // Both password fields get the stored password so the confirmation already matches.
             // Going through the setters would re-run the MailevaUser setter, which empties both
@@ -276,7 +278,6 @@ namespace CALRITRA.Compagnons.TAI.Views
             MailevaSenderAddressLine6 = Global.Configuration.Maileva.SenderAddressLine6;
             MailevaSenderCountry = Global.Configuration.Maileva.SenderCountry;
             MailevaSenderCountryCode = Global.Configuration.Maileva.SenderCountryCode;
-            this.MailevaSenderErrorInteractionRequest = new InteractionRequest<Notification>();
             // The placeholder is stored in the shared configuration itself, so it stays there even
             // when the dialog is cancelled. It lets the reads here and in validate assume
             // FTPServer is not null.
