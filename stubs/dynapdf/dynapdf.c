@@ -233,16 +233,19 @@ int pdfCloseImportFile(pdf_t *pdf) { pdf->import[0] = 0; pdf->import_pages = 0; 
 int pdfGetInPageCount(pdf_t *pdf) { return pdf->import[0] ? pdf->import_pages : 0; }
 int pdfGetInPDFVersion(pdf_t *pdf) { return pdf->import[0] ? pdf->import_version : -1; }
 int pdfImportDocInfo(pdf_t *pdf) { return pdf->import[0] != 0; }
+/* Page pageNum (1-based) of the import file, or NULL with the error set. */
+static in_page_t *in_page(pdf_t *pdf, int pageNum)
+{
+    if (!pdf->import[0] || pageNum < 1 || pageNum > pdf->import_pages) { fail(pdf, "Page introuvable.", NULL); return NULL; }
+    return pdf->import_boxes + pageNum - 1;
+}
 int pdfGetInBBox(pdf_t *pdf, int pageNum, int boundary, double *box)
 {
-    if (!pdf->import[0] || pageNum < 1 || pageNum > pdf->import_pages) return fail(pdf, "Page introuvable.", NULL);
-    memcpy(box, pdf->import_boxes[pageNum - 1].box, 4 * sizeof(double));
-    return 1;
+    in_page_t *page = in_page(pdf, pageNum);
+    if (page) memcpy(box, page->box, sizeof page->box);
+    return page != NULL;
 }
-int pdfGetInOrientation(pdf_t *pdf, int pageNum)
-{
-    return pdf->import[0] && pageNum >= 1 && pageNum <= pdf->import_pages ? pdf->import_boxes[pageNum - 1].rotate : -1 + fail(pdf, "Page introuvable.", NULL);
-}
+int pdfGetInOrientation(pdf_t *pdf, int pageNum) { in_page_t *page = in_page(pdf, pageNum); return page ? page->rotate : -1; }
 
 /* Imports every page of the import file into the free slots from DestPage (1-based) on: the empty
  * pages left by page moves, then the end of the document; the pages in place are kept. Returns the
@@ -268,7 +271,7 @@ int pdfImportPDFFile(pdf_t *pdf, int destPage, double scaleX, double scaleY)
 int pdfImportPageEx(pdf_t *pdf, int pageNum, double scaleX, double scaleY)
 {
     char source[300];
-    if (!pdf->import[0] || pageNum < 1 || pageNum > pdf->import_pages || pdf->current < 0) return -1 + fail(pdf, "Page introuvable.", NULL);
+    if (!in_page(pdf, pageNum) || pdf->current < 0) return -1 + fail(pdf, "Page introuvable.", NULL);
     snprintf(source, sizeof source, "%s page %d", pdf->import, pageNum);
     snprintf(pdf->pages[pdf->current].source, sizeof pdf->pages[pdf->current].source, "%s", source);
     return 0;

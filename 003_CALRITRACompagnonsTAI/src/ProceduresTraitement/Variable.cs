@@ -240,6 +240,27 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
       }
     }
 
+    /// <summary>
+    /// Text read as the variable's type, in its input culture and format. A number that does not
+    /// parse gives 0 and a date 1 January 1900 at midnight, instead of an exception; a blank format
+    /// lets the culture's usual patterns decide.
+    /// </summary>
+    protected object ValeurTypee(string texte)
+    {
+      try
+      {
+        if (type == TypeVariable.Numerique)
+          return decimal.Parse(texte, cultureInputFormat);
+        if (type == TypeVariable.DateHeure)
+          return inputFormat.Trim() == "" ? DateTime.Parse(texte, cultureInputFormat) : DateTime.ParseExact(texte, inputFormat, cultureInputFormat);
+      }
+      catch
+      {
+        return type == TypeVariable.Numerique ? (object)new decimal(0) : new DateTime(1900, 1, 1, 0, 0, 0, 0);
+      }
+      return texte;
+    }
+
     public virtual bool UseVariable(Variable variable)
     {
       return false;

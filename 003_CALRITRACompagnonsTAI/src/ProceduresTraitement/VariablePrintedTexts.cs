@@ -39,51 +39,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
     {
       get
       {
-        switch (type)
-        {
-          case TypeVariable.Texte:
-            {
-              return value;
-            }
-          case TypeVariable.Numerique:
-            {
-              try
-              {
-                // A value that does not parse in the input culture gives 0 instead of an
-                // exception.
-                return decimal.Parse(value, cultureInputFormat);
-              }
-              catch
-              {
-                return new decimal(0);
-              }
-            }
-          case TypeVariable.DateHeure:
-            {
-              try
-              {
-                // A blank format lets the culture's usual patterns decide; otherwise the text must
-                // match the format exactly.
-                if (inputFormat.Trim() == "")
-                {
-                  return DateTime.Parse(value, cultureInputFormat);
-                }
-                else
-                {
-                  return DateTime.ParseExact(value, inputFormat, cultureInputFormat);
-                }
-              }
-              catch
-              {
-                // An unparsable date gives 1 January 1900 at midnight as a sentinel.
-                return new DateTime(1900, 1, 1, 0, 0, 0, 0);
-              }
-            }
-          default:
-            {
-              return value;
-            }
-        }
+        return ValeurTypee(value);
       }
     }
 
@@ -91,62 +47,9 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
     {
       get
       {
-        switch (type)
-        {
-          case TypeVariable.Texte:
-            {
-              return calculateValue;
-            }
-          case TypeVariable.Numerique:
-            {
-              // Null means no selection passed on the last page, and stays null here instead of
-              // falling back to 0 or 1900.
-              if (calculateValue == null)
-              {
-                return null;
-              }
-              else
-              {
-                try
-                {
-                  return decimal.Parse(calculateValue, cultureInputFormat);
-                }
-                catch
-                {
-                  return new decimal(0);
-                }
-              }
-            }
-          case TypeVariable.DateHeure:
-            {
-              if (calculateValue == null)
-              {
-                return null;
-              }
-              else
-              {
-                try
-                {
-                  if (inputFormat.Trim() == "")
-                  {
-                    return DateTime.Parse(calculateValue, cultureInputFormat);
-                  }
-                  else
-                  {
-                    return DateTime.ParseExact(calculateValue, inputFormat, cultureInputFormat);
-                  }
-                }
-                catch
-                {
-                  return new DateTime(1900, 1, 1, 0, 0, 0, 0);
-                }
-              }
-            }
-          default:
-            {
-              return calculateValue;
-            }
-        }
+        // Null means no selection passed on the last page, and stays null here instead of
+        // falling back to 0 or 1900.
+        return calculateValue == null ? null : ValeurTypee(calculateValue);
       }
     }
 

@@ -193,7 +193,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 		/// </summary>
 		public override Object Valeur
 		{
-			get { return Typer(valeur); }
+			get { return ValeurTypee(valeur); }
 		}
 
 		/// <summary>
@@ -206,27 +206,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 		/// </summary>
 		public override Object ValeurCalculee
 		{
-			get { return valeurCalculee == null ? null : Typer(valeurCalculee); }
-		}
-
-		/// <summary>
-		/// Texte lu selon le type de la variable, comme <see cref="VariablePrintedTexts"/> : 0 ou
-		/// 1er janvier 1900 quand il ne se lit pas
-		/// </summary>
-		private Object Typer(String texte)
-		{
-			try
-			{
-				if (type == TypeVariable.Numerique)
-					return decimal.Parse(texte, cultureInputFormat);
-				if (type == TypeVariable.DateHeure)
-					return inputFormat.Trim() == "" ? DateTime.Parse(texte, cultureInputFormat) : DateTime.ParseExact(texte, inputFormat, cultureInputFormat);
-			}
-			catch
-			{
-				return type == TypeVariable.Numerique ? (Object)new decimal(0) : new DateTime(1900, 1, 1, 0, 0, 0, 0);
-			}
-			return texte;
+			get { return valeurCalculee == null ? null : ValeurTypee(valeurCalculee); }
 		}
 		#endregion
 
