@@ -98,9 +98,15 @@ namespace CALRITRA.Compagnons.TAI.Models
 
             // One installation at a time per instance; with the NonShared policy each importer
             // gets its own instance, so the limit does not span importers.
-            if (this.installationTask != null) 
+            if (this.installationTask != null && !this.installationTask.IsCompleted) 
             {
                 throw new Exception(Localization.Messages.ClientPrinter_InstallationAlreadyRunning);
+            }
+
+            if (cancellationTokenSource.IsCancellationRequested)
+            {
+                cancellationTokenSource.Dispose();
+                cancellationTokenSource = new CancellationTokenSource();
             }
 
             return this.installationTask = this.printersService.InstallClientPrinterAsync(printerName, cancellationTokenSource.Token, installationProgress);
@@ -136,8 +142,8 @@ namespace CALRITRA.Compagnons.TAI.Models
                 // IsCompleted is also true when the task faulted or was canceled.
                 if (this.installationTask.IsCompleted)
                 {
-                    // The task is cleared only here, when a report arrives after it has completed;
-                    // until then InstallAsync keeps refusing a new installation.
+                    // The task is cleared here, when a report arrives after it has completed;
+                    // InstallAsync also accepts a new installation once the task has completed.
                     this.installationTask = null;
                 }
             }
