@@ -142,8 +142,8 @@ namespace CALRITRA.Compagnons.TAI.Models
         public PrintProcessingService(IEventAggregator eventAggregator)
         {
             this.eventAggregator = eventAggregator;
-            // Created once and never replaced. After an abort it stays cancelled, so procedures in
-            // a restarted loop still see a cancellation request.
+            // Replaced by StartBackgroundProcessing after an abort, so procedures in a restarted
+            // loop do not see the earlier cancellation request.
             cancellationTokenSource = new CancellationTokenSource();
         }
         #endregion
@@ -292,10 +292,12 @@ namespace CALRITRA.Compagnons.TAI.Models
         /// <returns>Réponse</returns>
         private IPrintProcessingMessage askClient(IPrintProcessingMessage message)
         {
+            TaskCompletionSource<IPrintProcessingMessage> waitingClientMessage;
             lock (lockMessages)
             {
                 // Définition du résultat attendu par l'expéditeur
                 taskWaitingClientMessage = new TaskCompletionSource<IPrintProcessingMessage>();
+                waitingClientMessage = taskWaitingClientMessage;
 
                 // Emprunt du contexte de sécurité
                 cancelImpersonation();
@@ -308,7 +310,7 @@ namespace CALRITRA.Compagnons.TAI.Models
             }
 
             // Attente client
-            return taskWaitingClientMessage.Task.ContinueWith(t =>
+            return waitingClientMessage.Task.ContinueWith(t =>
             {
                 // Notification réponse expédition
                 if (t.Result != null)
@@ -429,6 +431,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 if (localSecurityContextPassword != null)
                 {
                     localSecurityContextPassword.Dispose();
+                    localSecurityContextPassword = null;
                 }
                 // The service keeps the caller's SecureString and disposes it on the next call or
                 // in Dispose, so the caller must not dispose it.
@@ -452,6 +455,11 @@ namespace CALRITRA.Compagnons.TAI.Models
             // A second start while a task exists does nothing. AbortBackgroundProcessing clears
             // processTask so the service can be started again.
             if (processTask != null) return;
+            if (cancellationTokenSource != null && cancellationTokenSource.IsCancellationRequested)
+            {
+                cancellationTokenSource.Dispose();
+                cancellationTokenSource = new CancellationTokenSource();
+            }
             // Captured on the calling thread before the task starts and before any impersonation.
             // This is the account checked by VerifyUsageRights.
             userServiceLauncher = System.Environment.UserName;
@@ -582,6 +590,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                                 // The reply marks each offered procedure Targeted or not. Only
                                 // targeted ones run, in the order of the reply.
                                 message = askClient(message) as PrintProcessingSelectProceduresMessage;
+                                if (message == null) break;
 
                                 // Sélection des procedures manuelles
                                 foreach (var targetProcedure in message.Procedures.Where(tp => tp.Targeted))
@@ -1466,6 +1475,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                     m.Copies = printJob.Parametres.Copies;
                 }
                 m = askClient(m) as PrintProcessingSelectPrinterMessage;
+                if (m == null) return false;
                 // An empty printer name means the user chose not to print. The result is Ignored
                 // and parameters are left untouched.
                 if (m.PrinterName == "")
@@ -1518,8 +1528,8 @@ namespace CALRITRA.Compagnons.TAI.Models
         /// <returns>True si l'utilisateur veut arrêter cette procedure; false sinon</returns>
         private bool procedure_CancellationQuestioned()
         {
-            // True once AbortBackgroundProcessing has cancelled, and from then on for the rest of
-            // the service's life.
+            // True once AbortBackgroundProcessing has cancelled, until StartBackgroundProcessing
+            // starts the loop again.
             return cancellationTokenSource.IsCancellationRequested;
         } // procedure_CancellationQuestioned
         #endregion
