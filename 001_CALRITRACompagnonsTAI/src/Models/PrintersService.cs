@@ -56,9 +56,6 @@ namespace CALRITRA.Compagnons.TAI.Models
             public Int16 dmCopies;
             public Int16 dmDefaultSource;
             public Int16 dmPrintQuality;
-            public POINTL dmPosition;
-            public Int32 dmDisplayOrientation;
-            public Int32 dmDisplayFixedOutput;
 
             public Int16 dmColor;
             public Int16 dmDuplex;
@@ -86,8 +83,8 @@ namespace CALRITRA.Compagnons.TAI.Models
         }
 
         /// <summary>
-        /// This is an unmanaged point, two 32-bit integers. It fills the union slot in DEVMODE,
-        /// which keeps the later fields aligned.
+        /// This is an unmanaged point, two 32-bit integers. In DEVMODE it shares the union slot
+        /// with the printer fields, so it is not declared there.
         /// </summary>
         private struct POINTL
         {
@@ -581,10 +578,13 @@ namespace CALRITRA.Compagnons.TAI.Models
                 if (devmode == null || devmode.Length == 0)
                     devmode = this.GetDefaultPrinterConfiguration(printerName);
 
-                hDevMode = Marshal.AllocCoTaskMem(devmode.Length);
-                int index = 0;
-                foreach (Byte b in devmode)
-                    Marshal.WriteByte(hDevMode, index++, b);
+                if (devmode != null)
+                {
+                    hDevMode = Marshal.AllocCoTaskMem(devmode.Length);
+                    int index = 0;
+                    foreach (Byte b in devmode)
+                        Marshal.WriteByte(hDevMode, index++, b);
+                }
 
                 // The DEVMODE bytes are copied into unmanaged memory so that CreateDC can read
                 // them. That block is freed in the finally clause.
@@ -604,7 +604,7 @@ namespace CALRITRA.Compagnons.TAI.Models
                 padding_y = ((float)GetDeviceCaps(hDCPrinter, PHYSICALOFFSETY) / (float)GetDeviceCaps(hDCPrinter, LOGPIXELSY)) * 100;
                 // In landscape the horizontal and vertical offsets are swapped, so each one
                 // follows the rotated page.
-                if (!GetOrientationFromDevMode(devmode))
+                if (devmode != null && !GetOrientationFromDevMode(devmode))
                 {
                     float temp = padding_x;
                     padding_x = padding_y;
@@ -680,13 +680,11 @@ namespace CALRITRA.Compagnons.TAI.Models
                     }
                     if (decisionToPrintThisPage)
                     {
-                        // The Graphics is created lazily, on the first page that is actually
-                        // printed. If no page matches, it stays null and is not disposed.
-                        if (grPrinter == null)
-                            grPrinter = Graphics.FromHdc(new IntPtr(hDCPrinter));
-
                         if (StartPage(hDCPrinter) <= 0)
                             throw Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+                        // The Graphics is created for each printed page, after StartPage, and
+                        // released before EndPage.
+                        grPrinter = Graphics.FromHdc(new IntPtr(hDCPrinter));
                         mePage = new MemoryStream(pagePrinting.Donnees);
                         mfPage = new Metafile(mePage);
                         // Sizes are converted to hundredths of an inch, the default page unit of a
@@ -724,10 +722,9 @@ namespace CALRITRA.Compagnons.TAI.Models
                         mePage.Close();
                         mePage = null;
 
-                        // When EndPage fails, a new Graphics is taken from the same DC. The
-                        // previous Graphics object is not disposed here.
-                        if (EndPage(hDCPrinter) <= 0)
-                            grPrinter = Graphics.FromHdc(new IntPtr(hDCPrinter));
+                        grPrinter.Dispose();
+                        grPrinter = null;
+                        EndPage(hDCPrinter);
 
                     }
                     ++currentPage;
@@ -745,6 +742,9 @@ namespace CALRITRA.Compagnons.TAI.Models
                 if (mePage != null)
                     mePage.Close();
 
+                if (grPrinter != null)
+                    grPrinter.Dispose();
+
                 // EndDoc runs only once StartDoc has returned a nonzero job id. It runs before
                 // DeleteDC, because the document must be closed while its DC still exists.
                 if (jobId != 0)
@@ -752,9 +752,6 @@ namespace CALRITRA.Compagnons.TAI.Models
 
                 if (hDCPrinter != 0)
                     DeleteDC(hDCPrinter);
-
-                if (grPrinter != null)
-                    grPrinter.Dispose();
             }
 
             return numberOfPrintedPages;
