@@ -391,10 +391,10 @@ namespace CALRITRA.Compagnons.TAI.Views
                 // so the blocking Open and the test call below do not run on the UI thread.
                 ProgressDialogController dialog = await window.ShowProgressAsync(Localization.Messages.Progress_PleaseWait,
                     Localization.ConfigurationView.Progress_TestingServerService, false, this.dialogSettings).ConfigureAwait(false);
-                var host = new Uri(this.uriServerService).Host;
                 ServerServiceClient cltServerService = null;
                 try
                 {
+                    var host = new Uri(this.uriServerService).Host;
                     Exception exception = null;
                     // Endpoint configurations are tried in this order: the empty name first, then
                     // the HTTP one, then the net.tcp one. The first that both constructs and opens
@@ -1423,8 +1423,7 @@ namespace CALRITRA.Compagnons.TAI.Views
             }
             // The dialog reports success even when nothing was modified. Only the cancel command
             // reports false.
-            window.DialogResult = true;
-            window.Close();
+            window.Dispatcher.Invoke(() => { window.DialogResult = true; window.Close(); });
         }
     }
 }
