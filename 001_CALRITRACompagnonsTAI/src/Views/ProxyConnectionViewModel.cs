@@ -148,14 +148,14 @@ namespace CALRITRA.Compagnons.TAI.Views
 
 			if (!configurationAlreadySaved)
 			{
-				// ConfigureAwait(false) means the code after this await may run off the UI thread,
-				// and the rest of the method still touches the controller and the window.
+				// ConfigureAwait(true) keeps the code after this await on the UI thread,
+				// because the rest of the method still touches the controller and the window.
 				var dialogController = await MahApps.Metro.Controls.Dialogs.DialogManager.ShowProgressAsync(
 					window,
 					Localization.Messages.Progress_PleaseWait,
 					Localization.ConfigurationView.Progress_SavingConfiguration,
 					false, this.dialogSettings)
-			   .ConfigureAwait(false);
+			   .ConfigureAwait(true);
 
 				// This runs while the progress dialog is showing, and it is not cancellable
 				// because the cancel flag passed above is false.
