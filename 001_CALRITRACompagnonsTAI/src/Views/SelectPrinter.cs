@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -151,7 +152,7 @@ namespace CALRITRA.Compagnons.TAI.Views
                         else if (Global.Configuration.DefaultPrinterName != "")
                         {
                             this.PrinterName = Global.Configuration.DefaultPrinterName;
-                            this.printProperties = Global.Configuration.DefaultPrintProperties;
+                            this.printProperties = Global.Configuration.DefaultPrintProperties == null ? null : (byte[])Global.Configuration.DefaultPrintProperties.Clone();
                         }
 
                         // A name that came from the message or from the saved configuration is
@@ -544,9 +545,8 @@ namespace CALRITRA.Compagnons.TAI.Views
                     bool isModified = false;
 
                     // The choice is saved as the new default when no default exists, the printer
-                    // changed, or settings appeared or differ. Equals on byte arrays compares
-                    // references, not contents. Any buffer other than the configured one therefore
-                    // counts as modified, even with identical bytes.
+                    // changed, or settings appeared or differ. The settings are compared byte by
+                    // byte, since the dialog works on a copy of the configured buffer.
                     if (Global.Configuration.DefaultPrinterName.Trim() == "" || Global.Configuration.DefaultPrinterName != this.PrinterName)
                     {
                         isModified = true;
@@ -555,7 +555,7 @@ namespace CALRITRA.Compagnons.TAI.Views
                     {
                         isModified = true;
                     }
-                    else if (this.printProperties != null && Global.Configuration.DefaultPrintProperties != null && !this.printProperties.Equals(Global.Configuration.DefaultPrintProperties))
+                    else if (this.printProperties != null && Global.Configuration.DefaultPrintProperties != null && !this.printProperties.SequenceEqual(Global.Configuration.DefaultPrintProperties))
                     {
                         isModified = true;
                     }
