@@ -187,8 +187,8 @@ namespace CALRITRA.Compagnons.TAI
 
                         // Copies only the lines between the first line and the postcode line.
                         // Lines 1 to 4 stay blank beyond those, and nothing past lines[4] is
-                        // written because the block fits in the five returned lines.
-                        for (int j = 1; j < i; j++)
+                        // written, so extra lines are dropped.
+                        for (int j = 1; j < i && j < lines.Length - 1; j++)
                         {
                             lines[j] = lns[j].Trim();
                         }
