@@ -35,13 +35,14 @@ namespace CALRITRA.Communication
             }
             try
             {
-                canalCommunication = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                IPAddress adresseHote = Dns.GetHostEntry(HoteFTP).AddressList[0];
+                canalCommunication = new Socket(adresseHote.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 // Send and receive time out after 120000 ms, that is two minutes. A silent server
                 // then makes Receive throw instead of blocking forever, which matters because
                 // LireReponse loops until it sees a status code.
                 canalCommunication.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, 120000);
                 canalCommunication.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 120000);
-                canalCommunication.Connect(new IPEndPoint(Dns.GetHostEntry(HoteFTP).AddressList[0], 21));
+                canalCommunication.Connect(new IPEndPoint(adresseHote, 21));
             }
             catch (Exception EX)
             {
@@ -466,6 +467,10 @@ namespace CALRITRA.Communication
             do
             {
                 int x = canalCommunication.Receive(byteReponse, 0, 2048, SocketFlags.None);
+                if (x == 0)
+                {
+                    throw (new FTPException("La connexion au site FTP a été fermée par le serveur !"));
+                }
                 string[] ligneReponse = Encoding.ASCII.GetString(byteReponse, 0, x).Split('\n');
                 // When a chunk holds several lines ending in LF, the last element after Split is
                 // the empty text following the final LF, so the status line is the one before it.
