@@ -32,6 +32,7 @@ namespace CALRITRA.Compagnons.TAI
             this.utilisateur = utilisateur;
             this.motDePasse = motDePasse;
             this.modePassif = modePassif;
+            this.timeout = timeout;
         }
 
         #region Proprietes
@@ -245,10 +246,13 @@ namespace CALRITRA.Compagnons.TAI
             FileStream fichierLocal = null;
             FtpWebResponse reponse = null;
             Stream flux = null;
+            bool existait = !remplacer && File.Exists(nomFichierLocal);
+            long tailleInitiale = 0;
 
             try
             {
                 fichierLocal = new FileStream(nomFichierLocal, remplacer ? FileMode.Create : FileMode.Append);
+                tailleInitiale = fichierLocal.Length;
                 reponse = (FtpWebResponse)demandeFTP.GetResponse();
                 flux = reponse.GetResponseStream();
 
@@ -268,10 +272,17 @@ namespace CALRITRA.Compagnons.TAI
             {
                 if (fichierLocal != null)
                 {
+                    if (existait)
+                    {
+                        fichierLocal.SetLength(tailleInitiale);
+                    }
                     fichierLocal.Close();
                     fichierLocal.Dispose();
                     fichierLocal = null;
-                    System.IO.File.Delete(nomFichierLocal);
+                    if (!existait)
+                    {
+                        System.IO.File.Delete(nomFichierLocal);
+                    }
                 }
 
                 throw ex;
