@@ -84,7 +84,12 @@ namespace CALRITRA.Compagnons.TAI
                     using (CryptoStream fluxDecrypte = new CryptoStream(memoire, cryptageAES.CreateDecryptor(Cryptage.cleCryptage, Cryptage.vecteurInitialisationCryptage), CryptoStreamMode.Read))
                     {
                         byte[] informationUTF8 = new byte[memoire.Length];
-                        fluxDecrypte.Read(informationUTF8, 0, informationUTF8.Length);
+                        int totalLu = 0;
+                        int lu;
+                        while ((lu = fluxDecrypte.Read(informationUTF8, totalLu, informationUTF8.Length - totalLu)) > 0)
+                        {
+                            totalLu += lu;
+                        }
 
                         return Encoding.UTF8.GetString(informationUTF8).TrimEnd("\0".ToCharArray());
                     }
