@@ -197,7 +197,11 @@ namespace CALRITRA.Compagnons.TAI
             if (ftpClient.KeepAliveInterval >= ftpClient.Timeout && ftpClient.Timeout > 0)
                 ftpClient.KeepAliveInterval = ftpClient.Timeout - 1;
             if (logFile != "")
+            {
+                if (ftpClient.TraceWriter != null)
+                    ftpClient.TraceWriter.Close();
                 ftpClient.TraceWriter = new StreamWriter(logFile, true);
+            }
         }
 
 
@@ -338,6 +342,7 @@ namespace CALRITRA.Compagnons.TAI
                 if (!FolderExists(getFolderName(fileName)))
                     CreateFolder(getFolderName(fileName));
             ftpClient.RepresentationType = RepresentationType.Binary;
+            long startPosition = localStream.CanSeek ? localStream.Position : 0;
             short attemptsCount = 0;
             while (attemptsCount < attempts)
             {
@@ -349,6 +354,8 @@ namespace CALRITRA.Compagnons.TAI
                 catch (Exception ex)
                 {
                     attemptsCount++;
+                    if (localStream.CanSeek)
+                        localStream.Position = startPosition;
                     if (attemptsCount >= attempts)
                         throw ex;
                 }
