@@ -252,7 +252,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
         public override void ChargerDefinition(DataRow source)
         {
             base.ChargerDefinition(source);
-            codeType = (DotNetCodeType)Enum.ToObject(typeof(FTPCommande), source[colonneCodeType]);
+            codeType = (DotNetCodeType)Enum.ToObject(typeof(DotNetCodeType), source[colonneCodeType]);
             // An empty stored value gives a list holding one empty string. Compile then skips that
             // entry, because loading it fails.
             referencedAssemblies = source[colonneReferencedAssemblies].ToString().Split(';').ToList();
