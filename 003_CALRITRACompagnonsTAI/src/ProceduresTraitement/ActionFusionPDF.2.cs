@@ -462,7 +462,10 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 										throw new ActionFusionPDFException("Erreur durant le déplacement d'une page au sein du document PDF résultat.");
 									}
 								}
-								pdfImportPDFFile(IPDF,pageParcours,1,1);
+								if (pdfImportPDFFile(IPDF,pageParcours,1,1)<0)
+								{
+									throw new ActionFusionPDFException("Erreur durant l'importation du document PDF <" + s + ">.");
+								}
 								intPageNumber+=pageSizePDFImport2;
 							}
 						}
@@ -471,7 +474,10 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 							int pageParcours=intPageNumber+1;
 							while (pageParcours>1)
 							{
-								pdfImportPDFFile(IPDF,pageParcours,1,1);
+								if (pdfImportPDFFile(IPDF,pageParcours,1,1)<0)
+								{
+									throw new ActionFusionPDFException("Erreur durant l'importation du document PDF <" + s + ">.");
+								}
 								intPageNumber+=pageSizePDFImport2;
 								pageParcours--;
 								// Décaler les pages de 'pageSizePDFImport2' au millieu du document finale
@@ -507,11 +513,14 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 									throw new ActionFusionPDFException("Erreur durant le déplacement d'une page au sein du document PDF résultat.");
 								}
 							}
-							pdfImportPDFFile(IPDF,pageDestination,1,1);
+							if (pdfImportPDFFile(IPDF,pageDestination,1,1)<0)
+							{
+								throw new ActionFusionPDFException("Erreur durant l'importation du document PDF <" + s + ">.");
+							}
 							intPageNumber+=pageSizePDFImport2;
 						}
-						// The import result is only checked here, after the page count was
-						// updated.
+						// The result of the imports that set the page count directly is checked
+						// here.
 						if (intPageNumber<0)
 						{
                             throw new ActionFusionPDFException("Erreur durant l'importation du document PDF <" + s + ">.");
@@ -576,9 +585,9 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                         {
                             keyRight += 256;
                         }
-                        // Unlike the neighbouring flags, bit 512 is added when interdireExtraction
-                        // is false.
-                        if ((int)cryptage != 0 && !interdireExtraction)
+                        // Like the neighbouring flags, bit 512 is added when interdireExtraction
+                        // is true.
+                        if ((int)cryptage != 0 && interdireExtraction)
                         {
                             keyRight += 512;
                         }
@@ -627,9 +636,9 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                         signature.DigitalSignatureCertificate = certificat;
                         signature.SigningReason = this.procedureTraitement.RemplacerVariables(motifSignature);
                         signature.SigningLocation = this.procedureTraitement.RemplacerVariables(lieuSignature);
-                        // The signature is invisible and hashed with SHA-1.
+                        // The signature is invisible and hashed with SHA-256.
                         signature.VisibleSignature = false;
-                        signature.HashAlgorithm = SignLib.HashAlgorithm.SHA1;
+                        signature.HashAlgorithm = SignLib.HashAlgorithm.SHA256;
                         // Application de la signature sur le fichier PDF
                         File.WriteAllBytes(destinationLocale, signature.ApplyDigitalSignature());
                     }
