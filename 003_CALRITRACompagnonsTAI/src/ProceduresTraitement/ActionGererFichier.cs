@@ -86,6 +86,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 
                 foreach (string f in ListeFichiers)
                 {
+                    string chemin = f;
                     // Operations run in a fixed order: delete, rename, move, copy. Several can be
                     // set at once.
                     if (supprimer)
@@ -101,25 +102,27 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                         // The new name is resolved again for every matched file and is placed in
                         // the source file's own folder.
                         string s = Moteur.ValidateFileName(this.procedureTraitement.RemplacerVariables(renommerEn));
-                        File.Move(f, Path.GetDirectoryName(f) + "\\" + s);
-                        procedureTraitement.StoreLastUpdatedFile(Path.GetDirectoryName(f) + "\\" + s);
+                        File.Move(chemin, Path.GetDirectoryName(chemin) + "\\" + s);
+                        chemin = Path.GetDirectoryName(chemin) + "\\" + s;
+                        procedureTraitement.StoreLastUpdatedFile(chemin);
                         resultat = "Fichier <" + f + "> renommé en <" + s + ">.";
                     }
 
                     if (deplacerVers.Trim() != "")
                     {
                         string s = Moteur.ValidateFileName(this.procedureTraitement.RemplacerVariables(deplacerVers));
-                        // The destination is created as a folder before the move, whatever form it
-                        // has.
-                        if (!Directory.Exists(s))
-                            Directory.CreateDirectory(s);
+                        // The destination folder is created before the move if it does not exist.
+                        string dossier = Path.GetFileName(s) == "" ? s : Path.GetDirectoryName(s);
+                        if (!string.IsNullOrEmpty(dossier) && !Directory.Exists(dossier))
+                            Directory.CreateDirectory(dossier);
                         // A destination ending with a separator has an empty file name and is
                         // taken as a folder. For example, "D:\Sortie\" receives the source file's
                         // own name.
-                        if (Path.GetFileName(s) == "")
-                            s = s + "\\" + Path.GetFileName(f);
+                        if (Path.GetFileName(s) == "" || Directory.Exists(s))
+                            s = s + "\\" + Path.GetFileName(chemin);
 
-                        File.Move(f, s);
+                        File.Move(chemin, s);
+                        chemin = s;
                         procedureTraitement.StoreLastUpdatedFile(s);
                         resultat = "Fichier <" + f + "> déplacé vers <" + s + ">.";
                     }
@@ -127,7 +130,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                     if (copierVers.Trim() != "")
                     {
                         string s = Moteur.ValidateFileName(this.procedureTraitement.RemplacerVariables(copierVers));
-                        File.Copy(f, s);
+                        File.Copy(chemin, s);
                         procedureTraitement.StoreLastUpdatedFile(s);
                         resultat = "Fichier <" + f + "> copié vers <" + s + ">.";
                     }
