@@ -556,13 +556,10 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                     }
                     if (imprimerPage)
                     {
-                        // The Graphics object is created on the first printed page only and is
-                        // reused for every later page on the same device context.
-                        if (graphics == null)
-                        {
-                            graphics = Graphics.FromHdc(new IntPtr(hDC));
-                        }
                         raiseSystemException(StartPage(hDC));
+                        // The Graphics object is created for each printed page, after StartPage,
+                        // and released before EndPage.
+                        graphics = Graphics.FromHdc(new IntPtr(hDC));
                         // Stamps with PremierPlan false are drawn before the page content, so the
                         // page covers them. The others are drawn after it, on top.
                         if (tampons.Count > 0)
@@ -600,6 +597,8 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                                 }
                             }
                         }
+                        graphics.Dispose();
+                        graphics = null;
                         raiseSystemException(EndPage(hDC));
                     }
                 }
@@ -622,6 +621,10 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                     ms.Close();
                     ms.Dispose();
                 }
+                if (graphics != null)
+                {
+                    graphics.Dispose();
+                }
                 // EndDoc is called only when StartDoc returned a nonzero result, and before the
                 // device context is deleted.
                 if (docResult != 0)
@@ -631,10 +634,6 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                 if (hDC != 0)
                 {
                     DeleteDC(hDC);
-                }
-                if (graphics != null)
-                {
-                    graphics.Dispose();
                 }
                 if (pPrinter != IntPtr.Zero)
                 {
