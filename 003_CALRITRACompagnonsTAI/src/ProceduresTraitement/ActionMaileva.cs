@@ -431,8 +431,8 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                 string typeMarche = procedureTraitement.RemplacerVariables(AdresseFactureTypeMarche).Trim();
                 string siretValidateur = Helpers.SafeSubstring(procedureTraitement.RemplacerVariables(AdresseFactureSiretValidateur).Trim(), 0, 14);
                 string raisonSocialeValidateur = Helpers.SafeSubstring(procedureTraitement.RemplacerVariables(AdresseFactureRaisonSocialeValidateur).Trim(), 0, 255);
-                bool isMontantHTDefined = decimal.TryParse(procedureTraitement.RemplacerVariables(AdresseFactureMontantHorsTaxe).Replace('.', ','), out decimal montantHT);
-                bool isMontantTTCDefined = decimal.TryParse(procedureTraitement.RemplacerVariables(AdresseFactureMontantTotal).Replace('.', ','), out decimal montantTTC);
+                bool isMontantHTDefined = decimal.TryParse(procedureTraitement.RemplacerVariables(AdresseFactureMontantHorsTaxe).Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal montantHT);
+                bool isMontantTTCDefined = decimal.TryParse(procedureTraitement.RemplacerVariables(AdresseFactureMontantTotal).Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal montantTTC);
 
                 // Email
                 if (modeEnvoi.Equals("EMAIL", StringComparison.OrdinalIgnoreCase))
@@ -524,7 +524,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                 }
 
                 // Montant net à payer
-                if(decimal.TryParse(procedureTraitement.RemplacerVariables(AdresseFactureMontantNetAPayer).Replace('.', ','), out decimal montantNetAPayer))
+                if(decimal.TryParse(procedureTraitement.RemplacerVariables(AdresseFactureMontantNetAPayer).Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal montantNetAPayer))
                 {
                     paperAddress.InvoiceAddress.NetPayableAmount = montantNetAPayer;
                 }
@@ -1002,8 +1002,9 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                         {
                             noms.AddRange(Directory.GetFiles(Path.GetDirectoryName(ligne), Path.GetFileName(ligne)));
                         }
-                        catch
+                        catch (Exception e)
                         {
+                            throw new ActionMailevaException(e.Message);
                         }
                     }
                     else
