@@ -1449,9 +1449,8 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                             restriction |= 0x00000020;
                         if ((cryptage != 0) && (interdireRemplissageChamps))
                             restriction |= 0x00000100;
-                        // This bit is set when extraction is allowed, the opposite of the other
-                        // flags, so it follows the inverse sense.
-                        if ((cryptage != 0) && (!interdireExtraction))
+                        // This bit is set when extraction is forbidden, like the other flags.
+                        if ((cryptage != 0) && (interdireExtraction))
                             restriction |= 0x00000200;
                         if ((cryptage != 0) && (interdireAssemblage))
                             restriction |= 0x00000400;
