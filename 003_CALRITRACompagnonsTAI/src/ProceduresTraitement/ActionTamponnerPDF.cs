@@ -696,6 +696,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 
 					foreach (Tampon tampon in this.tampons)
 					{
+						Boolean modeleOuvert = false;
 						try
 						{
 
@@ -706,6 +707,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 							{
 								throw new ActionPDFException("Erreur durant la création d'un modèle");
 							}
+							modeleOuvert = true;
 
 							if (tampon.Texte != "")
 							{
@@ -781,6 +783,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 								}
 							}
 
+							modeleOuvert = false;
 							if (pdfEndTemplate(pdf) == 0)
 							{
 								throw new ActionPDFException("Erreur durant la finalisation d'un modèle");
@@ -788,6 +791,10 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
 						}
 						catch (Exception e)
 						{
+							if (modeleOuvert)
+							{
+								pdfEndTemplate(pdf);
+							}
 							HandlePotentiallySilentException(e, this.silentlyFail);
 						}
 					}
