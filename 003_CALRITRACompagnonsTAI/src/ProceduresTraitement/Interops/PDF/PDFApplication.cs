@@ -507,11 +507,11 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement.Interops.PDF
                 {
                     restriction += 256; //Disallow filling in form fields
                 }
-                // This bit is inverted relative to the others: it is added when extraction is NOT
-                // disallowed, so leaving DisallowExtraction false yields +512.
-                if (cryptage != PDFCryptage.Aucun && !rules.DisallowExtraction)
+                // Like the others, this bit is added when extraction is disallowed, so setting
+                // DisallowExtraction yields +512.
+                if (cryptage != PDFCryptage.Aucun && rules.DisallowExtraction)
                 {
-                    restriction += 512; //Allow content extraction
+                    restriction += 512; //Disallow content extraction
                 }
                 if (cryptage != PDFCryptage.Aucun && rules.DisallowAssembly)
                 {
