@@ -151,6 +151,26 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement.SPO
 				}
 			}
 
+			if (request.SupportsCookieContainer && cookies != null)
+			{
+				if (request.CookieContainer == null)
+				{
+					request.CookieContainer = new CookieContainer();
+				}
+				var uri = new Uri(url);
+				var host = uri.Host;
+				foreach (KeyValuePair<string, string> cookie in cookies)
+				{
+					Cookie requestCookie = new Cookie(cookie.Key, cookie.Value) { Domain = host };
+					request.CookieContainer.Add(requestCookie);
+				}
+			}
+
+			request.ProtocolVersion = new Version(1, 1);
+			request.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(
+			  (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None
+			);
+
 			request.Method = method;
 			if (method != GET && body != null)
 			{
@@ -186,48 +206,32 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement.SPO
 				}
 			}
 
-			if (request.SupportsCookieContainer && cookies != null)
-			{
-				if (request.CookieContainer == null)
-				{
-					request.CookieContainer = new CookieContainer();
-				}
-				var uri = new Uri(url);
-				var host = uri.Host;
-				foreach (KeyValuePair<string, string> cookie in cookies)
-				{
-					Cookie requestCookie = new Cookie(cookie.Key, cookie.Value) { Domain = host };
-					request.CookieContainer.Add(requestCookie);
-				}
-			}
-
-			request.ProtocolVersion = new Version(1, 1);
-			request.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(
-			  (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None
-			);
 			return request;
 		}
 
 		private async System.Threading.Tasks.Task<string> SendAsync(String method, string url, Dictionary<string, string> headers = null, object body = null, Dictionary<string, string> cookies = null)
 		{
 			HttpWebRequest request = BuildRequest(method, url, headers, body, cookies);
-			HttpWebResponse response = (HttpWebResponse) await request.GetResponseAsync();
-			byte[] bytesContent;
-			string stringContent;
-			using (var ms = new MemoryStream())
+			using (HttpWebResponse response = (HttpWebResponse) await request.GetResponseAsync())
 			{
-				response.GetResponseStream().CopyTo(ms);
-				bytesContent = ms.ToArray();
-			}
-			stringContent = BytesToString(bytesContent);
+				byte[] bytesContent;
+				string stringContent;
+				using (Stream responseStream = response.GetResponseStream())
+				using (var ms = new MemoryStream())
+				{
+					responseStream.CopyTo(ms);
+					bytesContent = ms.ToArray();
+				}
+				stringContent = BytesToString(bytesContent);
 
-			if (((int)response.StatusCode) < 400)
-			{
-				return stringContent;
-			}
-			else
-			{
-				throw new WebException("L'appel API à l'adresse '" + url + "' a échoué : " + response.StatusCode + " " + stringContent);
+				if (((int)response.StatusCode) < 400)
+				{
+					return stringContent;
+				}
+				else
+				{
+					throw new WebException("L'appel API à l'adresse '" + url + "' a échoué : " + response.StatusCode + " " + stringContent);
+				}
 			}
 		}
 
