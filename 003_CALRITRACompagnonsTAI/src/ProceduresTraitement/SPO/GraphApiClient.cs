@@ -493,13 +493,13 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement.SPO
 
                 // Upload the fragments.
                 // https://docs.microsoft.com/en-us/onedrive/developer/rest-api/api/driveitem_createuploadsession?view=odsp-graph-online#upload-bytes-to-the-upload-session
-                int uploadBlockSize = 500000; // 500 kilos ok
+                int uploadBlockSize = 320 * 1024; // multiple of 320 KiB
                 int offset = 0;
 
                 while (offset < fileContent.Length)
                 {
                     // The end byte is inclusive. For example, a 1,200,000-byte file is sent as
-                    // 0-499999, 500000-999999 and 1000000-1199999.
+                    // 0-327679, 327680-655359, 655360-983039 and 983040-1199999.
                     var endByte = Math.Min(offset + uploadBlockSize - 1, fileContent.Length - 1);
                     var actualUploadSize = (endByte - offset) + 1;
                     // Skip on a byte array walks the array from the start, so each chunk costs
