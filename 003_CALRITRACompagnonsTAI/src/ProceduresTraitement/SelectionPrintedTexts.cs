@@ -374,11 +374,11 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
             if ( rows[currentRow][currentColumn].Text.Length > 0 )
             {
               int horizontalInterspacing = 1;
-              if (proportionalHorizontalLink && rows[currentRow][currentColumn].Width != 0 && rows[currentRow][currentColumn].Text.Length > 0 )
+              if (proportionalHorizontalLink && rows[currentRow][currentColumn].Width >= rows[currentRow][currentColumn].Text.Length && rows[currentRow][currentColumn].Text.Length > 0 )
               {
                 // The gap is divided by the average character width: a 30-unit gap before a
-                // 50-wide, 5-character text gives 3 links; a width under the length makes the
-                // divisor 0 and throws.
+                // 50-wide, 5-character text gives 3 links; a width under the length keeps a
+                // single link.
                 horizontalInterspacing = (rows[currentRow][currentColumn].X - (rows[currentRow][currentColumn - 1].X + rows[currentRow][currentColumn - 1].Width)) / (rows[currentRow][currentColumn].Width / rows[currentRow][currentColumn].Text.Length);
               }
               while (horizontalInterspacing > 0)
