@@ -411,7 +411,7 @@ namespace CALRITRA.Compagnons.TAI.TravauxImpression
                         }
                         else
                         {
-                            int offset = (8 + segCount * 3) * 2 + idRangeOffset[j] / 2 + (charCode - startCode[j]);
+                            int offset = (8 + segCount * 3) * 2 + j * 2 + idRangeOffset[j] + (charCode - startCode[j]) * 2;
                             UInt16 glyphId = (UInt16)((cmapSubTable[offset] << 8) + cmapSubTable[offset + 1]);
                             if (glyphId != 0)
                             {
