@@ -432,8 +432,8 @@ namespace CALRITRA.Compagnons.TAI.TravauxImpression
                     break;
 
                 case 51:
-                    largeur = 2100;
-                    hauteur = 2970;
+                    largeur = 2355;
+                    hauteur = 3810;
                     break;
 
                 case 52:
