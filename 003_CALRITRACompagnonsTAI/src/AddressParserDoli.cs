@@ -272,9 +272,9 @@ namespace CALRITRA.Compagnons.TAI
                             city = matchPCCity.Groups[2].Value.Trim();
                             if (postalCode != "" || city != "")
                             {
-                                // At most four middle lines are kept. With more than five lines
-                                // before the city line, the j - 1 index would run past lines2to4.
-                                for (var j = 1; j < i; j++)
+                                // At most four middle lines are kept; further lines before the
+                                // city line are dropped.
+                                for (var j = 1; j < i && j < 5; j++)
                                 {
                                     lines2to4[j - 1] = splitted[j].Trim();
                                 }
@@ -295,7 +295,7 @@ namespace CALRITRA.Compagnons.TAI
                         city = (matchPCCity.Groups["city"] + "").Trim();
                         if (postalCode != "" || city != "")
                         {
-                            for (var j = 1; j < i; j++)
+                            for (var j = 1; j < i && j < 5; j++)
                             {
                                 lines2to4[j - 1] = splitted[j].Trim();
                             }
