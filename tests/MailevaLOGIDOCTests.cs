@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -57,7 +58,22 @@ namespace CALRITRA.Compagnons.TAI.Tests
             {
                 Moteur.ServeursFTP = new SortedList<string, ServeurFTP> { { "Maileva", new ServeurFTP { Nom = "Maileva", Serveur = "127.0.0.1", Port = serveur.Port, Utilisateur = "maileva", MotPasse = "secret", TimeOut = 10, Tentatives = 1 } } };
 
-                maileva("Maileva").Executer(document);
+                // Invoice amounts written with a dot or a comma, on a machine whose decimal separator is a dot.
+                ActionMaileva action = maileva("Maileva");
+                action.AdresseFactureModeEnvoi = "EMAIL";
+                action.AdresseFactureEmail = "compta@acme.fr";
+                action.AdresseFactureMontantHorsTaxe = "100.50";
+                action.AdresseFactureMontantTotal = "120,60";
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+                try
+                {
+                    action.Executer(document);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
 
                 string[] fichiers = Directory.GetFiles(serveur.Dossier).Select(Path.GetFileName).OrderBy(n => n).ToArray();
                 Assert.Equal(3, fichiers.Length);
@@ -70,6 +86,9 @@ namespace CALRITRA.Compagnons.TAI.Tests
                 Assert.Contains("69001 LYON", xml);
                 Assert.Contains("STANDARD", xml);
                 Assert.Contains(demande + ".001", xml);
+                Assert.Contains(">100.50<", xml);
+                Assert.Contains(">120.60<", xml);
+                Assert.Contains(">20.10<", xml);
                 string pjs = File.ReadAllText(Path.Combine(serveur.Dossier, demande + ".cou"));
                 Assert.Contains("CLIENT_ID=CLIENT42", pjs);
                 Assert.Contains("NB_FILE=2", pjs);

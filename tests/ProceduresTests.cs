@@ -246,6 +246,15 @@ namespace CALRITRA.Compagnons.TAI.Tests
             gerer.Supprimer = true;
             gerer.Executer(new List<Page>());
             Assert.Equal(new[] { "renomme.txt" }, Directory.GetFiles(Path.Combine(dossier, "sortie", "archive")).Select(Path.GetFileName));
+            // Rename then move in one action: the move takes the renamed file, into a folder named
+            // without a final separator.
+            gerer.Supprimer = false;
+            gerer.Fichier = sortie + @"\archive\renomme.txt";
+            gerer.RenommerEn = "final.txt";
+            gerer.DeplacerVers = sortie;
+            gerer.Executer(new List<Page>());
+            Assert.True(File.Exists(Path.Combine(dossier, "sortie", "final.txt")));
+            gerer.RenommerEn = gerer.DeplacerVers = "";
             gerer.Fichier = sortie + @"\absent.txt";
             gerer.Supprimer = false;
             gerer.CopierVers = sortie + @"\x.txt";
