@@ -97,6 +97,9 @@ namespace CALRITRA.Compagnons.TAI.Tests
             reference.Selections.Add(new SelectionPrintedTexts { BoundingRectangle = new System.Drawing.Rectangle(0, 0, 500, 100), ValueToAddAtBegining = "REF-" });
             calculer(reference, page(new PrintedText(10, 10, "A12", 50, 20), new PrintedText(800, 10, "hors zone", 50, 20)));
             Assert.Equal("REF-A12", reference.Valeur);
+            // A text narrower than its character count is joined to the previous one by one link.
+            calculer(reference, page(new PrintedText(10, 10, "A12", 50, 20), new PrintedText(90, 10, "B345", 3, 20)));
+            Assert.Equal("REF-A12 B345", reference.Valeur);
         }
 
         [Fact]
