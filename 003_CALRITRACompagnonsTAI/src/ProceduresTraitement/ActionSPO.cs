@@ -183,16 +183,16 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                     // In the upload branch the roles swap. DriveFilePath holds the destination
                     // drive folder(s) and LocalFilePath holds the local source pattern(s), one per
                     // line.
-                    string rvLocalFolderPath = rvDriveFilePath;
-                    var rvDriveFilePaths = SplitOnLineBreak(rvLocalFilePath);
+                    string rvDriveFolderPath = rvDriveFilePath;
+                    var rvLocalFilePaths = SplitOnLineBreak(rvLocalFilePath);
 
-                    for (int i = 0; i < rvDriveFilePaths.Count; i++)
+                    for (int i = 0; i < rvLocalFilePaths.Count; i++)
                     {
                         try
                         {
                             // One source line may expand to several local files. Each file is
                             // uploaded in its own try block below.
-                            var localFilesPaths = GetFilesPaths(rvDriveFilePaths[i]);
+                            var localFilesPaths = GetFilesPaths(rvLocalFilePaths[i]);
 
                             foreach (var localFilePath2 in localFilesPaths)
                             {
@@ -200,16 +200,16 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
                                 {
                                     // The local file's folder and name identify the source. The
                                     // drive folder comes from the line chosen below.
-                                    string driveFolderPath = Helpers.GetFolderPath(localFilePath2, '/');
-                                    string driveFileName = Helpers.GetFileName(localFilePath2);
-                                    string localFolderPath = rvLocalFolderPath;
+                                    string localFolderPath = Helpers.GetFolderPath(localFilePath2, '/');
+                                    string localFileName = Helpers.GetFileName(localFilePath2);
+                                    string driveFolderPath = rvDriveFolderPath;
                                     // With several drive folder lines, line i pairs with source
                                     // line i. If there are fewer drive lines than source lines,
                                     // the index throws, and the catch at this level handles it for
                                     // that file only.
-                                    if (localFolderPath.Contains(_lineBreak)) localFolderPath = SplitOnLineBreak(localFolderPath)[i];
+                                    if (driveFolderPath.Contains(_lineBreak)) driveFolderPath = SplitOnLineBreak(driveFolderPath)[i];
 
-                                    var result = await graphClient.UploadFiles(rvDriveId, localFolderPath, driveFileName, driveFolderPath, overwrite, silentlyFail).ConfigureAwait(false);
+                                    var result = await graphClient.UploadFiles(rvDriveId, driveFolderPath, localFileName, localFolderPath, overwrite, silentlyFail).ConfigureAwait(false);
 
                                     Log("Liste des fichiers uploadés :");
                                     foreach (DriveItem file in result)
