@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using CALRITRA.Compagnons.TAI.ProceduresTraitement;
 using CALRITRA.Compagnons.TAI.ProceduresTraitement.Actions.TEDD;
+using CALRITRA.Compagnons.TAI.ProceduresTraitement.SPO;
 using CALRITRA.Compagnons.TAI.TravauxImpression;
 using Xunit;
 
@@ -203,6 +204,8 @@ namespace CALRITRA.Compagnons.TAI.Tests
             action.Executer(document);
             Assert.StartsWith("[WARN] ", messages[0]);
             Assert.Equal("Fichier(s) : ", messages.Last());
+            // A drive listing that holds a file over 2 GB.
+            Assert.Equal(3000000000L, SerializableObject.Deserialize<DriveItemCollection>("{\"value\":[{\"name\":\"archives.zip\",\"size\":3000000000}]}").Value[0].Size);
         }
     }
 }

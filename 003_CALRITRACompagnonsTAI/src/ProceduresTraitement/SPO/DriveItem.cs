@@ -33,7 +33,7 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement.SPO
 
 		[JsonProperty("size")]
 		[DataMember(IsRequired = false)]
-		public int Size;
+		public long Size;
 
 		[JsonProperty("createdDateTime")]
 		[DataMember(IsRequired = false)]
