@@ -145,10 +145,17 @@ namespace CALRITRA.Compagnons.TAI.Tests
                 Assert.Empty(Directory.GetFiles(Path.Combine(serveur.Dossier, "entree")));
                 executer(FTPCommande.SupprimerDossier, "/entree", "");
                 Assert.False(Directory.Exists(Path.Combine(serveur.Dossier, "entree")));
+                executer(FTPCommande.CreerDossier, "sortie", "");
+                executer(FTPCommande.SupprimerDossier, "sortie", "");
+                Assert.False(Directory.Exists(Path.Combine(serveur.Dossier, "sortie")));
 
+                // Two files sent under the same relative folder in one connection.
                 FTPClient connexion = Moteur.ServeursFTP["Depot"].FTPClient;
                 connexion.Open();
+                connexion.SendFile(Path.Combine(dossier, "ACME.txt"), "sortie/a.txt");
+                connexion.SendFile(Path.Combine(dossier, "ACME.txt"), "sortie/b.txt");
                 connexion.Close();
+                Assert.Equal(new[] { "a.txt", "b.txt" }, Directory.GetFiles(Path.Combine(serveur.Dossier, "sortie")).Select(Path.GetFileName).OrderBy(n => n));
                 Moteur.ServeursFTP["Depot"].MotPasse = "faux";
                 Assert.ThrowsAny<Exception>(() => Moteur.ServeursFTP["Depot"].FTPClient.Open());
                 action.NomServeurFTP = "Inconnu";

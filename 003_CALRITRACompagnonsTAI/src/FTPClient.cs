@@ -19,6 +19,7 @@ namespace CALRITRA.Compagnons.TAI
         private string proxyUserName = "";
         private string proxyPassword = "";
         private string logFile = "";
+        private string loginFolder = "";
 
         #region Constructors
 
@@ -191,7 +192,10 @@ namespace CALRITRA.Compagnons.TAI
                     ftpClient.Connect(hostName, port);
             }
             if ((ftpClient.State & (FtpState.Connected | FtpState.Authenticated)) != (FtpState.Connected | FtpState.Authenticated))
+            {
                 ftpClient.Login(userName, password);
+                loginFolder = ftpClient.GetCurrentFolder();
+            }
             ftpClient.PassiveTransfer = passiveTransfer;
             ftpClient.Timeout = (timeout == -1 ? 32767 : timeout);
             if (ftpClient.KeepAliveInterval >= ftpClient.Timeout && ftpClient.Timeout > 0)
@@ -258,6 +262,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="fileName">File name.</param>
         public bool FileExists(string fileName)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             if (getFolderName(fileName) != "")
                 ftpClient.ChangeCurrentFolder(getFolderName(fileName));
             return ftpClient.GetFolderContents(getFileName(fileName)).Count > 0;
@@ -269,6 +274,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="fileName">The file name.</param>
         public long FileSize(string fileName)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             if (getFolderName(fileName) != "")
                 ftpClient.ChangeCurrentFolder(getFolderName(fileName));
             FtpItemInfoList files = ftpClient.GetFolderContents(getFileName(fileName));
@@ -286,6 +292,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="replace">Determines whether replace the local file if exists.</param>
         public void ReceiveFile(string fileName, string localFileName, bool replace)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             if (getFolderName(fileName) != "")
                 ftpClient.ChangeCurrentFolder(getFolderName(fileName));
             ftpClient.RepresentationType = RepresentationType.Binary;
@@ -310,6 +317,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="fileName">File name on the server to write to.</param>
         public void SendFile(string localFileName, string fileName)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             if (getFolderName(fileName) != "")
                 if (!FolderExists(getFolderName(fileName)))
                     CreateFolder(getFolderName(fileName));
@@ -338,6 +346,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="fileName">File name.</param>
         public void SendStream(Stream localStream, string fileName)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             if (getFolderName(fileName) != "")
                 if (!FolderExists(getFolderName(fileName)))
                     CreateFolder(getFolderName(fileName));
@@ -368,6 +377,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="fileName">The file to delete.</param>
         public void DeleteFile(string fileName)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             if (getFolderName(fileName) != "")
                 ftpClient.ChangeCurrentFolder(getFolderName(fileName));
             ftpClient.DeleteFile(getFileName(fileName));
@@ -380,6 +390,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="newFileName">New file name.</param>
         public void RenameFile(string fileName, string newFileName)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             if (getFolderName(fileName) != "")
                 ftpClient.ChangeCurrentFolder(getFolderName(fileName));
             ftpClient.RenameFile(getFileName(fileName), newFileName);
@@ -424,6 +435,7 @@ namespace CALRITRA.Compagnons.TAI
         /// <param name="folderName">Folder name.</param>
         public void DeleteFolder(string folderName)
         {
+            ftpClient.ChangeCurrentFolder(loginFolder);
             ftpClient.DeleteFolder(folderName);
         }
     }

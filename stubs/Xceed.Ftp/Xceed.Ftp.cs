@@ -138,6 +138,11 @@ namespace Xceed.Ftp
             ftp.SetWorkingDirectory(folder);
         }
 
+        public string GetCurrentFolder()
+        {
+            return ftp.GetWorkingDirectory();
+        }
+
         public FtpItemInfoList GetFolderContents(string mask)
         {
             FtpItemInfoList list = new FtpItemInfoList();
