@@ -35,6 +35,9 @@ namespace CALRITRA.Compagnons.TAI.Tests
             foreach (NatureAction nature in Enum.GetValues(typeof(NatureAction)))
                 procedure.CreerAction(nature).Description = "A" + nature;
             procedure.Conditions.Add(new Condition(procedure) { OperandeGauche = "VConstante", Operateur = OperateurConditionnel.Egal, OperandeDroite = new object[] { "X" } });
+            ActionMaileva maileva = (ActionMaileva)procedure.Actions.Single(a => a.Nature == NatureAction.Maileva);
+            maileva.InsertionEnveloppeRetour = maileva.GestionElectroniqueAR = "OUI";
+            maileva.ReferenceEnveloppeRetour = "ENV-1";
 
             string sauvee = xml(procedure.SauverDefinition);
             ProcedureTraitement relue = new ProcedureTraitement();
@@ -45,6 +48,8 @@ namespace CALRITRA.Compagnons.TAI.Tests
             Assert.Equal("s3cret", relue.Password);
             Assert.Equal(Enum.GetNames(typeof(NatureAction)), relue.Actions.Select(a => a.Nature.ToString()));
             Assert.Equal("VConstante", relue.Conditions.Single().OperandeGauche);
+            ActionMaileva mailevaRelue = (ActionMaileva)relue.Actions.Single(a => a.Nature == NatureAction.Maileva);
+            Assert.Equal(new[] { "OUI", "OUI", "ENV-1" }, new[] { mailevaRelue.InsertionEnveloppeRetour, mailevaRelue.GestionElectroniqueAR, mailevaRelue.ReferenceEnveloppeRetour });
         }
 
         [Fact]

@@ -61,6 +61,9 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
         private const string colonneReferenceDestinataire = "referenceDestinataire";
         private const string colonneMultiPlis = "multiPlis";
         private const string colonneNomBaseJournal = "nomBaseJournal";
+        private const string colonneGestionElectroniqueAR = "gestionElectroniqueAR";
+        private const string colonneInsertionEnveloppeRetour = "insertionEnveloppeRetour";
+        private const string colonneReferenceEnveloppeRetour = "referenceEnveloppeRetour";
         private const string colonneRestitutionEnvoi = "restitutionEnvoi";
         private const string colonneDateProduction = "dateProduction";
         private const string colonneNomOperation = "nomOperation";
@@ -1346,6 +1349,9 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
             destination[colonneReferenceDestinataire] = ReferenceDestinataire;
             destination[colonneMultiPlis] = MultiPlis;
             destination[colonneNomBaseJournal] = NomBaseJournal;
+            destination[colonneGestionElectroniqueAR] = GestionElectroniqueAR;
+            destination[colonneInsertionEnveloppeRetour] = InsertionEnveloppeRetour;
+            destination[colonneReferenceEnveloppeRetour] = ReferenceEnveloppeRetour;
             destination[colonneControlerUniciteDemande] = ControlerUniciteDemande;
             destination[colonneRestitutionEnvoi] = RestitutionEnvoi;
             destination[colonneDateProduction] = DateProduction;
@@ -1444,6 +1450,9 @@ namespace CALRITRA.Compagnons.TAI.ProceduresTraitement
             ReferenceDestinataire = string.Concat(source[colonneReferenceDestinataire]);
             MultiPlis = (bool)source[colonneMultiPlis];
             NomBaseJournal = string.Concat(source[colonneNomBaseJournal]);
+            GestionElectroniqueAR = GetValueOrDefault(string.Concat(source[colonneGestionElectroniqueAR]), "NON");
+            InsertionEnveloppeRetour = GetValueOrDefault(string.Concat(source[colonneInsertionEnveloppeRetour]), "NON");
+            ReferenceEnveloppeRetour = string.Concat(source[colonneReferenceEnveloppeRetour]);
             ControlerUniciteDemande = (bool)source[colonneControlerUniciteDemande];
             RestitutionEnvoi = GetValueOrDefault(string.Concat(source[colonneRestitutionEnvoi]), "NON");
             DateProduction = string.Concat(source[colonneDateProduction]);
