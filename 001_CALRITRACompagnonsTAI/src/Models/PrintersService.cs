@@ -705,10 +705,10 @@ namespace CALRITRA.Compagnons.TAI.Models
                             pageWidth = pageWidth * (ratioWidth < ratioHeight ? ratioWidth : ratioHeight);
                             pageHeight = pageHeight * (ratioWidth < ratioHeight ? ratioWidth : ratioHeight);
                         }
-                        else
+                        else if (mfPage.Width / mfPage.HorizontalResolution * 100f <= grPrinter.VisibleClipBounds.Width && mfPage.Height / mfPage.VerticalResolution * 100f <= grPrinter.VisibleClipBounds.Height)
                         {
                             // When the page already fits, it is drawn at the metafile's own size
-                            // rather than the header-bounds size.
+                            // rather than the header-bounds size, if that size fits as well.
                             pageWidth = mfPage.Width / mfPage.HorizontalResolution * 100f;
                             pageHeight = mfPage.Height / mfPage.VerticalResolution * 100f;
                         }
